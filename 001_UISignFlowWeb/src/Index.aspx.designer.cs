@@ -1,0 +1,7 @@
+namespace UI.SignFlow.Web
+{
+    public partial class Default
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

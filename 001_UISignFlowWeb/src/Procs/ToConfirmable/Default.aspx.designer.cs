@@ -1,0 +1,7 @@
+namespace UI.SignFlow.Web.Procs.ToConfirmable
+{
+    public partial class _Default
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
