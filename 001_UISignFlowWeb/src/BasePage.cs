@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using SignFlow.BusinessLayer.Module;
-using SignFlow.BusinessLayer.Interface;
 using System.Text.RegularExpressions;
 using System.Transactions;
 using ToolsFun;

@@ -25,7 +25,6 @@ using SELMEREN.SignFlow.DataAccessLayer.TableModel;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 
 using SignFlow.BusinessLayer.Module;
-using SignFlow.BusinessLayer.Interface;
 
 using System.Net.Mail;
 

@@ -5,7 +5,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using TM.Controller;
-using TM.Controller.CtrlWebControl;
+using static TM.Controller.CtrlWebControl;
 using Sys.BusinessLayer.Info;
 using SignFlow.BusinessLayer.Module;
 

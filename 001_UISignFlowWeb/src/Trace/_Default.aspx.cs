@@ -11,9 +11,7 @@ using TM.Controller;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SELMEREN.SignFlow.DataAccessLayer.TableModel;
 using SignFlow.BusinessLayer.Module;
-using SignFlow.BusinessLayer.Interface;
 using Sys.BusinessLayer.Info;
-using Sys.DataAccessLayer.TableModel;
 using UI.SignFlow.Web.ascx;
 
 namespace UI.SignFlow.Web.Trace

@@ -115,7 +115,7 @@ namespace UI.SignFlow.Web.Action.ascx
             DataRow dr = dt.Rows[0];
             // Throws if no handler is subscribed, since the delegate field is invoked without a
             // null check.
-            OnActionButtonClickEvent(sender, new OnActionButtonClickEventArgs(ActID, CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.PassFlag), CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.BackLevelID)));
+            OnActionButtonClickEvent(sender, new UI.SignFlow.Web.OnActionButtonClickEventArgs(ActID, CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.ActName), CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.DispBtnText)));
 
         }
 
@@ -151,7 +151,7 @@ namespace UI.SignFlow.Web.Action.ascx
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        public delegate void OnActionButtonClickEventHandler(object sender, OnActionButtonClickEventArgs e);
+        public delegate void OnActionButtonClickEventHandler(object sender, UI.SignFlow.Web.OnActionButtonClickEventArgs e);
         /// <summary>
         /// 設定事件Handler的存取,讓自訂的按鈕事件可以從外部存取
         /// </summary>

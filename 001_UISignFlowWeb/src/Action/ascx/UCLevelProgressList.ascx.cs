@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using TM.Controller;
-using TM.Controller.WebControl;
 using SignFlow.BusinessLayer.Module;
 
 namespace UI.SignFlow.Web.Action.ascx

@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using TM.Controller;
-using SignFlow.BusinessLayer.Interface;
 using SignFlow.BusinessLayer.Module;
 using Sys.BusinessLayer.Info;
 

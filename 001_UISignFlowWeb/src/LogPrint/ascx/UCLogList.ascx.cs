@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using TM.Controller;
+using SignFlow.BusinessLayer.Module;
 
 namespace UI.SignFlow.Web.LogPrint.ascx
 {

@@ -30,7 +30,21 @@ namespace UI.SignFlow.Web.MailNotify.Advance
                 return;
 
             SQLScript script = new SQLScript();
+            //表單目前所在關卡的個別簽核人員
+            script.SQL = "SELECT payName, payEMail";
+            script.SQL = "FROM basPayName";
+            script.SQL = "WHERE payKind = '1'--員工";
+            script.SQL = "AND ISNULL(payEMail, '') <> ''";
+            script.SQL = "AND payCode IN (";
+            script.SQL = "\tSELECT LPU.payCode";
+            script.SQL = "\tFROM sfwLevelPassUsersDync LPU JOIN sfwRecMain RM";
+            script.SQL = "\t\tON LPU.FormID = RM.FormID AND LPU.FormPK = RM.FormPK AND LPU.LevelID = RM.CurrentLevelID";
+            script.SQL = "\tWHERE RM.FormID = @FormID AND RM.FormPK = @FormPK";
+            script.SQL = ")";
+            script.SQL = "GROUP BY payName, payEMail";
             DBParam param = new DBParam();
+            param.Add("@FormID", FID);
+            param.Add("@FormPK", PK);
             DataTable table = CtrlDB.ExecQuery(script, param);
 
             int emailId = 5;

@@ -58,7 +58,7 @@ namespace UI.SignFlow.Web.Procs.SyncPayment
                 cmd.SQL = "			END)";
                 cmd.SQL = "		,acpPassUser = ExecUserName";
                 cmd.SQL = "		FROM sfwRecMain RM";
-                cmd.SQL = "		WHERE FormID = @FormID";
+                cmd.SQL = "		WHERE FormID = @FormID AND FormPK = @FormPK";
                 // Here the form key has a literal '0' segment before the previous pay number, e.g.
                 // "2023:15:2023:0:7".
                 cmd.SQL = "		AND (LTRIM(acmYear) + ':' + LTRIM(acmNo) + ':' + LTRIM(acpPayYear) + ':0:' + LTRIM(acpPayNoPrv) ) = @FormPK";
@@ -75,7 +75,7 @@ namespace UI.SignFlow.Web.Procs.SyncPayment
                 cmd.SQL = "			END)";
                 cmd.SQL = "		,acpPassUser = ExecUserName";
                 cmd.SQL = "		FROM sfwRecMain RM";
-                cmd.SQL = "		WHERE FormID = @FormID";
+                cmd.SQL = "		WHERE FormID = @FormID AND FormPK = @FormPK";
                 cmd.SQL = "		AND (LTRIM(acmYear) + ':' + LTRIM(acmNo) + ':' + LTRIM(acpPayYear) + ':0:' + LTRIM(acpPayNoPrv) ) = @FormPK";
                 #endregion
                 // FormID restricts the joined flow rows, but the join itself has no key condition,

@@ -12,8 +12,6 @@ using System.Data.SqlClient;
 using System.Transactions;
 using TM.Controller;
 using SignFlow.BusinessLayer.Module;
-using SignFlow.BusinessLayer.Interface;
-using SignFlow.BusinessLayer.Enumerated;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SysTable = SELMEREN.SignFlow.DataAccessLayer.TableModel.SysTable;
 

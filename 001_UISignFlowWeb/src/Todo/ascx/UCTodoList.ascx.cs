@@ -3,11 +3,10 @@ using System.Data;
 using System.Collections.Generic;
 using System.Web;
 using TM.Controller;
-using TM.Controller.CtrlWebControl;
+using static TM.Controller.CtrlWebControl;
 using TM.ServerControl;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using SignFlow.BusinessLayer.Interface;
 using SignFlow.BusinessLayer.Module;
 
 namespace UI.SignFlow.Web.Todo.ascx
@@ -30,8 +29,8 @@ namespace UI.SignFlow.Web.Todo.ascx
             get
             {
                 ComparisonTable c = new ComparisonTable();
-                c.Add("FormID", "FID", DataType.Int);
-                c.Add("FormPK", "PK", DataType.Int);
+                c.Add("FormID", "FID", DataType.String);
+                c.Add("FormPK", "PK", DataType.String);
                 c.Add("LevelID", "VID", DataType.Int);
                 return c;
             }

@@ -13,7 +13,6 @@ using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SELMEREN.SignFlow.DataAccessLayer.TableModel;
 using SignFlow.BusinessLayer.Module;
 using Sys.BusinessLayer.Info;
-using SignFlow.BusinessLayer.Interface;
 
 namespace UI.SignFlow.Web.Trace.ascx
 {

@@ -8,15 +8,11 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using TM.Controller;
-using TM.Controller.Qry;
-using TM.DbCommand;
-using TM.EntLib.AppBlock;
 using TM.ServerControl;
 using SELMEREN.SignFlow.DataAccessLayer;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SELMEREN.SignFlow.DataAccessLayer.TableModel;
 using Sys.BusinessLayer.Info;
-using SignFlow.BusinessLayer.Interface;
 using SignFlow.BusinessLayer.Module;
 using System.Transactions;
 
@@ -62,7 +58,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
                 int CaseID = int.Parse(CtrlDataRow.GetVal(ref TagetRow, "CaseID"));
                 string FormID = CtrlDataRow.GetVal(ref TagetRow, "FormID");
                 string FormPK = CtrlDataRow.GetVal(ref TagetRow, "FormPK");
-                string FormT = SignFlowForm.sfwPayable.ToString();
+                string FormT = SignFlowForm.CONFIRMABLE.ToString();
 
                 #region 檢查是否已經確認過，若已執行過確認動作，則不能再執行
                 DataTable sfwConfirmableDT = SysTable.sfwConfirmable.GetDataRow(CaseID, FormID, FormPK);

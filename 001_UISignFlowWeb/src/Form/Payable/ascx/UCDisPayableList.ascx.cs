@@ -11,25 +11,16 @@ using System.Web.UI.WebControls.WebParts;
 using System.Reflection;
 
 using TM.Controller;
-using TM.Controller.Qry;
-using TM.EntLib.AppBlock;
-using TM.EntLib.DataBlock;
-using TM.DbCommand;
 using TM.ServerControl;
-using TM.ServerControl.Controls;
 
 using BL.Message.BIZ;
 
 using SELMEREN.SignFlow.DataAccessLayer;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SELMEREN.SignFlow.DataAccessLayer.TableModel;
-using SELMEREN.SignFlow.DataAccessLayer.ViewModel;
-using Sys.BusinessLayer.TableModel;
 using Sys.BusinessLayer.Info;
-using SignFlow.BusinessLayer.Interface;
 using SignFlow.BusinessLayer.Module;
 
-using UI.SignFlow.Web.Business;
 
 namespace UI.SignFlow.Web.Form.Payable.ascx
 {
@@ -152,7 +143,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
             sqlStr.SQL  = "WHERE 1 = 1";
             if (!string.IsNullOrEmpty(Request[SysModule.FILTER_FORM_ID_NAME]))
             {
-                if (Enum.IsDefined(typeof(SignFlowForm), Request[SysModule.FILTER_FORM_ID_NAME].ToUpper()))
+                if (Enum.IsDefined(typeof(SignFlowForm), Request[SysModule.FILTER_FORM_ID_NAME]))
                 {
                     sqlStr.SQL = "AND FormID = @FormID";
                     paramStr.Add("@FormID", Request[SysModule.FILTER_FORM_ID_NAME].ToUpper());

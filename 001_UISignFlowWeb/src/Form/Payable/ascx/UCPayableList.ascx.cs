@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using TM.Controller;
 using System.Data;
-using SignFlow.BusinessLayer.Interface;
 using SignFlow.BusinessLayer.Module;
 using Sys.BusinessLayer.Info;
 using System.Data.SqlClient;
@@ -249,7 +248,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
             nDB.SQL = "WHERE 1 = 1";
             if (!string.IsNullOrEmpty(Request[SysModule.FILTER_FORM_ID_NAME]))
             {
-                if (Enum.IsDefined(typeof(SignFlowForm), Request[SysModule.FILTER_FORM_ID_NAME].ToUpper()))
+                if (Enum.IsDefined(typeof(SignFlowForm), Request[SysModule.FILTER_FORM_ID_NAME]))
                 {
                     nDB.SQL = "AND FormID = @FormID";
                     nParam.Add("@FormID", Request[SysModule.FILTER_FORM_ID_NAME].ToUpper());

@@ -1,0 +1,13 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="UI.SignFlow.Web.Done.ascx.UCDoneList" %>
+<asp:GridView ID="grid" runat="server" AutoGenerateColumns="false" EmptyDataText="查無資料">
+    <Columns>
+        <asp:BoundField DataField="請購編號" HeaderText="請購編號" />
+        <asp:BoundField DataField="表單類型名稱" HeaderText="表單類型名稱" />
+        <asp:BoundField DataField="承辦人" HeaderText="承辦人" />
+        <asp:BoundField DataField="承辦時間" HeaderText="承辦時間" />
+        <asp:BoundField DataField="說明" HeaderText="說明" />
+        <asp:BoundField DataField="決行日" HeaderText="決行日" />
+        <asp:BoundField DataField="目前表單位置" HeaderText="目前表單位置" />
+    </Columns>
+</asp:GridView>
+<tm:PagerStyle1 ID="pager" runat="server" PageSize="10" PageIndexParameterName="page" />

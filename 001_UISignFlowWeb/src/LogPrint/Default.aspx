@@ -1,0 +1,20 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="UI.SignFlow.Web.LogPrint._Default" %>
+<%@ Register Src="~/UI.SignFlow.Web/ascx/UCMenuBar.ascx" TagPrefix="uc" TagName="MenuBar" %>
+<%@ Register Src="~/UI.SignFlow.Web/LogPrint/ascx/UCLogList.ascx" TagPrefix="uc" TagName="List" %>
+<!DOCTYPE html>
+<html>
+<head><meta charset="utf-8" /><title>簽核記錄</title></head>
+<body>
+    <form id="form1" runat="server">
+        <uc:MenuBar ID="menubar" runat="server" />
+        <p>
+            表單：<asp:DropDownList ID="cboForm" runat="server" />
+            編號：<asp:TextBox ID="txtFN" runat="server" />
+            <asp:CheckBox ID="chkMine" runat="server" Text="只看我的" />
+            <asp:Button ID="btnFilter" runat="server" Text="查詢" OnClick="btnFilter_Click" />
+            <asp:Button ID="btnClrFilter" runat="server" Text="清除條件" OnClick="btnClrFilter_Click" />
+        </p>
+        <uc:List ID="loglist" runat="server" />
+    </form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="UI.SignFlow.Web.Procs.SyncPayment.Default" %>
