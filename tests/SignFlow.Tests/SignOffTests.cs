@@ -51,6 +51,7 @@ namespace SignFlow.Tests
             Site site = Open("2", "Payment0", "115:601", "1");
             Assert.Contains("<td>T601</td>", site.Html);
             Assert.Contains("<td>簽核測試：開啟</td>", site.Html);
+            Assert.Contains("Form/Attach/ATI_sfwAttach.aspx?type=R&amp;FID=Payment0&amp;PK=115%3a601", site.Html);
             Assert.Contains("單位主管<br />陳大文", site.Html);
             Assert.Contains("<td>2</td><td>決行</td><td>尚未執行</td>", site.Html);
             Assert.Equal("Approve,Sending,Back_to_applicant,REPLACE_DECIDE,back",
