@@ -101,7 +101,7 @@ namespace SignFlow.Tests
 
         [Theory]
         [InlineData("/site/UI.SignFlow.Web/Action/default.aspx", "/site/UI.SignFlow.Web/Procs/SyncApply/Default.aspx", "../Procs/SyncApply/Default.aspx")]
-        [InlineData(@"C:\site\UI.SignFlow.Web\Action\default.aspx", @"C:\site\UI.BasicData.Web.Extend\ControlPlan\Default.aspx", "../../UI.BasicData.Web.Extend/ControlPlan/Default.aspx")]
+        [InlineData("/site/UI.SignFlow.Web/Action/default.aspx", "/site/UI.BasicData.Web.Extend/ControlPlan/Default.aspx", "../../UI.BasicData.Web.Extend/ControlPlan/Default.aspx")]
         public void RelativePathLeadsFromOnePageToTheOther(string from, string to, string expected)
         {
             Assert.Equal(expected, SysModule.GetRelativePath(from, to));

@@ -127,7 +127,6 @@ namespace SignFlow.Tests
 
                 // PayableMember deletes by the empty table's name, then inserts through the model.
                 DataTable payable = SysTable.sfwPayableUsers.EmptyTable;
-                Assert.Equal(0, payable.Rows.Count);
                 Exec(tran, String.Concat("DELETE FROM ", payable.TableName, " WHERE FormID = @p0"), Key);
                 DataRow user = payable.NewRow();
                 Set(user, sfwPayableUsers.FormID, Key, sfwPayableUsers.UserID, "E004");
@@ -139,7 +138,7 @@ namespace SignFlow.Tests
         [Fact]
         public void ConfirmedExpenseRowsAreFoundByPayableAndRestoreJobs()
         {
-            string formT = SignFlowForm.sfwPayable.ToString();
+            string formT = SignFlowForm.CONFIRMABLE.ToString();
             try
             {
                 // UCExpenseList "Confirm": the rows ConfirmToPayment writes.

@@ -82,6 +82,7 @@ namespace SignFlow.Tests
             site.Click("actbtns$Approve");
             Assert.Equal("1|1|李美華", Row("SELECT FinishFlag, ExecFlag, ExecUserName FROM sfwRecMain WHERE FormPK = @PK", "115:603"));
             Assert.Equal("1|1|李美華", Row("SELECT acmPassFlag, acmReadyFlag, acmPassUser FROM actMain WHERE acmNo = 603", null));
+            Assert.Equal("1", Row("SELECT COUNT(*) FROM sfwConfirmable WHERE CaseID = 603 AND FormPK = @PK", "115:603"));
             site.Get("UI.SignFlow.Web/Procs/ToConfirmable/Default.aspx?CID=603&FID=Payment0&PK=115:603");
             Assert.Equal("1", Row("SELECT COUNT(*) FROM sfwConfirmable WHERE CaseID = 603 AND FormPK = @PK", "115:603"));
             Assert.Single(Mails("e002@example.com", "T603"));
@@ -157,6 +158,7 @@ namespace SignFlow.Tests
         {
             Site site = Open("3", "SubPayable", "115:610:115:0:1", "1");
             site.Click("actbtns$REPLACE_DECIDE");
+            Assert.Equal("1", Row("SELECT COUNT(*) FROM sfwPayable WHERE CaseID = 610 AND FormPK = @PK", "115:610:115:0:1"));
             site.Get("UI.SignFlow.Web/Procs/ToPayable/Default.aspx?CID=0&FID=SubPayable&PK=115:610:115:0:1");
             Assert.Equal("2|1|1", Row("SELECT CurrentLevelID, FinishFlag, ExecFlag FROM sfwRecMain WHERE FormPK = @PK", "115:610:115:0:1"));
             Assert.Equal("2|2|1", Row("SELECT (SELECT COUNT(*) FROM sfwRecDtl WHERE FormPK = @PK), (SELECT COUNT(*) FROM sfwRecDtlLog WHERE FormPK = @PK), (SELECT COUNT(*) FROM sfwPayable WHERE CaseID = 610 AND FormPK = @PK)", "115:610:115:0:1"));

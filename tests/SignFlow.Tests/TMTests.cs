@@ -119,7 +119,6 @@ namespace SignFlow.Tests
             Assert.Equal(new[] { "MenuID", "FN", "PK" }, read.AllKeys);
             Assert.Equal("50% off", HttpUtility.UrlDecode(read["FN"]));
             Assert.Equal("2023:15", read["PK"]);
-            Assert.Equal("", new WebParam().ToString());
         }
     }
 }

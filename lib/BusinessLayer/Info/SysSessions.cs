@@ -8,12 +8,12 @@ namespace Sys.BusinessLayer.Info
     /// </summary>
     public static class SysSessions
     {
-        public const string DEFAULT_USER_SYS_NO_KEY = "default_UserSysNo";
-        public const string DEFAULT_USER_NO_KEY = "default_UserNo";
-        public const string DEFAULT_USER_NAME_KEY = "default_UserName";
-        public const string LOGIN_USER_SYS_NO_KEY = "login_UserSysNo";
-        public const string LOGIN_USER_NAME_KEY = "login_UserName";
-        public const string DEFAULT_YEAR_KEY = "default_Year";
+        private const string DEFAULT_USER_SYS_NO_KEY = "default_UserSysNo";
+        private const string DEFAULT_USER_NO_KEY = "default_UserNo";
+        private const string DEFAULT_USER_NAME_KEY = "default_UserName";
+        private const string LOGIN_USER_SYS_NO_KEY = "login_UserSysNo";
+        private const string LOGIN_USER_NAME_KEY = "login_UserName";
+        private const string DEFAULT_YEAR_KEY = "default_Year";
 
         /// <summary>人員系統編號（sysBaseUser.PK_usrNo）。</summary>
         public static int default_UserSysNo

@@ -12,7 +12,6 @@ namespace SignFlow.BusinessLayer.Module
         Advance,
         SubPayable,
         Expense,
-        sfwPayable,
         WorkingForm,
         Trip0Form,
         Trip1Form,

@@ -17,7 +17,7 @@ namespace UI.SignFlow.Web.Action.ascx
 {
     /// <summary>
     /// Renders one button per configured action of a form step, plus a back button, and turns a
-    /// click into an OnActionButtonClick event carrying the action, pass flag and return step.
+    /// click into an OnActionButtonClick event carrying the action, its name and its button text.
     /// </summary>
     public class UCActionButton : System.Web.UI.UserControl
     {

@@ -78,8 +78,6 @@ namespace UI.SignFlow.Web.Procs.SyncPayment
                 cmd.SQL = "		WHERE FormID = @FormID AND FormPK = @FormPK";
                 cmd.SQL = "		AND (LTRIM(acmYear) + ':' + LTRIM(acmNo) + ':' + LTRIM(acpPayYear) + ':0:' + LTRIM(acpPayNoPrv) ) = @FormPK";
                 #endregion
-                // FormID restricts the joined flow rows, but the join itself has no key condition,
-                // so it relies on that form's rows.
                 param.Add("@FormID", sfwFormID);
                 param.Add("@FormPK", sfwFormPK);
                 CtrlDB.ExecNonQuery(cmd, param);

@@ -21,7 +21,6 @@ using SELMEREN.SignFlow.DataAccessLayer.TableModel;
 using Sys.BusinessLayer.Info;
 using SignFlow.BusinessLayer.Module;
 
-
 namespace UI.SignFlow.Web.Form.Payable.ascx
 {
     public class UCDisPayableList : System.Web.UI.UserControl
