@@ -144,30 +144,12 @@ namespace SELMEREN.SignFlow.DataAccessLayer
                 conditions[i] = Filters[i] + " = @f" + i;
             }
             string sql = "SELECT * FROM " + Name + " WHERE " + (Values.Length > 0 ? string.Join(" AND ", conditions) : "1 = 0");
-
-            DataTable table;
-            if (Tran == null)
+            DBParam param = new DBParam();
+            for (int i = 0; i < Values.Length; i++)
             {
-                DBParam param = new DBParam();
-                for (int i = 0; i < Values.Length; i++)
-                {
-                    param.Add("@f" + i, Values[i]);
-                }
-                table = CtrlDB.ExecQuery(sql, param);
+                param.Add("@f" + i, Values[i]);
             }
-            else
-            {
-                table = new DataTable();
-                using (SqlCommand command = new SqlCommand(sql, Tran.Connection, Tran))
-                using (SqlDataAdapter adapter = new SqlDataAdapter(command))
-                {
-                    for (int i = 0; i < Values.Length; i++)
-                    {
-                        command.Parameters.AddWithValue("@f" + i, Values[i] ?? DBNull.Value);
-                    }
-                    adapter.Fill(table);
-                }
-            }
+            DataTable table = Tran == null ? CtrlDB.ExecQuery(sql, param) : CtrlDB.ExecQuery(sql, param, ref Tran);
             table.TableName = Name;
             return table;
         }

@@ -43,6 +43,17 @@ namespace TM.Controller
             return table;
         }
 
+        public static DataTable ExecQuery(string sql, DBParam param, ref SqlTransaction trans)
+        {
+            DataTable table = new DataTable();
+            using (SqlCommand command = CreateCommand(sql, param, trans.Connection, trans))
+            using (SqlDataAdapter adapter = new SqlDataAdapter(command))
+            {
+                adapter.Fill(table);
+            }
+            return table;
+        }
+
         public static int ExecNonQuery(SQLScript script, DBParam param)
         {
             return ExecNonQuery(script.ToString(), param);
