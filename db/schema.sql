@@ -106,8 +106,6 @@ CREATE TABLE sfwRecMain (
     ExecUserName NVARCHAR(50) NULL,
     DecisionMemo NVARCHAR(500) NULL,
     MailToFirstLevel NVARCHAR(1) NULL,
-    CombineType NVARCHAR(1) NULL,
-    SerialIndex INT NULL,
     PRIMARY KEY (FormID, FormPK)
 )
 GO

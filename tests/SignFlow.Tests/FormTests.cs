@@ -7,7 +7,7 @@ namespace SignFlow.Tests
     /// <summary>
     /// The expense confirmation, payable and retrieve lists, on the forms 115:611 to 115:631 of
     /// stubs/data/signoff.sql: user 601 is their applicant, 602 has eleven to confirm, 603 decided 115:618 to 115:620,
-    /// user 4 (E004) may pay and user 2 may not.
+    /// user 4 (E004) may pay and user 2 may not; and A1150011-1 of stubs/data/forms.sql, decided by user 3.
     /// </summary>
     public class FormTests
     {
@@ -128,7 +128,7 @@ namespace SignFlow.Tests
         }
 
         [Fact]
-        public void PayableBackToPreviousLevelReturnsAConfirmedFormToConfirmation()
+        public void PayableBackToPreviousLevelReturnsAConfirmedFormToConfirmationAndReopensAFinishedFormAtItsLastLevel()
         {
             Site site = Open("601", "Expense/");
             site.Click(Button(site, "T617", "btnConfirm"));
@@ -137,6 +137,12 @@ namespace SignFlow.Tests
             Assert.Contains("退上一關動作完成。", site.Html);
             Assert.Equal("1|0|0", Stages("115:617"));
             Assert.Equal("1", SignOffTests.Row("SELECT COUNT(*) FROM sfwRecTop WHERE CaseID = 617", null));
+
+            SignOffTests.Open("3", "SubPayable", "115:11:115:0:1", "1").Click("actbtns$REPLACE_DECIDE");
+            site.Get(Root + "Payable/?fFN=A1150011-1");
+            site.Click(Button(site, "A1150011-1", "btnBack"));
+            Assert.Contains("退上一關動作完成。", site.Html);
+            Assert.Equal("2|0|0|1|0", SignOffTests.Row("SELECT CurrentLevelID, FinishFlag, ExecFlag, (SELECT COUNT(*) FROM sfwRecDtl WHERE FormPK = @PK), (SELECT COUNT(*) FROM sfwPayable WHERE FormPK = @PK) FROM sfwRecMain WHERE FormPK = @PK", "115:11:115:0:1"));
         }
 
         [Fact]

@@ -18,18 +18,18 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
         public const string LastModifyUserName = "SendingUserName";
         public const string LastLogMemo = "LastLogMemo";
         public const string MailToFirstLevel = "MailToFirstLevel";
-        public const string CombineType = "CombineType";
-        public const string SerialIndex = "SerialIndex";
 
         /// <summary>流程完成：各清單與轉交程序讀 FinishFlag。</summary>
         public const string FinishFlag = "FinishFlag";
         public const string SubmitStatus = FinishFlag;
         public const string ApprovalStatus = FinishFlag;
+        public const string CombineType = FinishFlag;
 
         /// <summary>已決行：應付帳款清單讀 ExecFlag。</summary>
         public const string DecisionStatus = "ExecFlag";
         public const string ExecResult = DecisionStatus;
         public const string ExecStatus = DecisionStatus;
+        public const string SerialIndex = DecisionStatus;
 
         /// <summary>決行日期、時間與人員：決行清單與同步程序讀 Exec*。</summary>
         public const string ExecDate = "ExecDate";
