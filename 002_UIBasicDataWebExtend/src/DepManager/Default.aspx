@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>部門主管設定</title>
     <script type="text/javascript">
         function post(data) {

@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head runat="server">
+    <meta charset="utf-8" />
     <title>關卡人員設定</title>
     <script type="text/javascript">
         var current = null;
