@@ -22,13 +22,13 @@ INSERT INTO sfwForm (FormID, FormName, SortCode, StageName) VALUES
     ('EXPENSEBASE', '支出基本資料', 17, NULL)
 GO
 
--- 簽核流程的表單都有兩關：1 單位主管、2 決行；附件由附件系統的頁面顯示（TargetURI，自網站根目錄起算）。
+-- 簽核流程的表單都有兩關：1 單位主管、2 決行；附件頁屬表單系統，不在本程式內（TargetURI 留空）。
 INSERT INTO sfwLevel (FormID, LevelID, LevelName, SignRoleCaption, TargetURI)
-SELECT FormID, '1', '單位主管審核', '單位主管', 'Form/Attach/ATI_sfwAttach.aspx?type=A' FROM sfwForm WHERE StageName IS NOT NULL
+SELECT FormID, '1', '單位主管審核', '單位主管', '' FROM sfwForm WHERE StageName IS NOT NULL
 GO
 
 INSERT INTO sfwLevel (FormID, LevelID, LevelName, SignRoleCaption, TargetURI)
-SELECT FormID, '2', '決行', NULL, 'Form/Attach/ATI_sfwAttach.aspx?type=A' FROM sfwForm WHERE StageName IS NOT NULL
+SELECT FormID, '2', '決行', NULL, '' FROM sfwForm WHERE StageName IS NOT NULL
 GO
 
 -- 第一關：同意、繼續派送、退承辦人、代為決行。
@@ -54,9 +54,9 @@ SELECT FormID, '1', 'REPLACE_DECIDE', '代為決行', '代為決行', 5,
     (CASE FormID WHEN 'Expense' THEN ''
         WHEN 'SubPayable' THEN 'UI.SignFlow.Web/Procs/SyncPayment/Default.aspx'
         ELSE 'UI.SignFlow.Web/Procs/ToConfirmable/Default.aspx' END),
-    (CASE FormID WHEN 'Expense' THEN '，已同步會計系統。'
-        WHEN 'SubPayable' THEN '，已轉入待報支。'
-        ELSE '，已轉交承辦人確認核銷。' END)
+    (CASE FormID WHEN 'Expense' THEN '已同步會計系統。'
+        WHEN 'SubPayable' THEN '已轉入待報支。'
+        ELSE '已轉交承辦人確認核銷。' END)
 FROM sfwForm WHERE StageName IS NOT NULL
 GO
 

@@ -65,7 +65,10 @@ GO
 
 -- 案件（CaseStatus 1 為案件的起始單據，2 為始辦中）；應付帳款由請購單 115:608、115:610 轉入。
 INSERT INTO sfwRecTop (CaseID, SNo, FormID, FormPK, CaseStatus) VALUES
+    (601, 1, 'Payment0', '115:601', 1),
+    (602, 1, 'Payment1', '115:602', 1),
     (603, 1, 'Payment0', '115:603', 1),
+    (604, 1, 'Payment2', '115:604', 1),
     (608, 1, 'Payment0', '115:608', 1),
     (608, 2, 'SubPayable', '115:608:115:0:1', 2),
     (610, 1, 'Payment0', '115:610', 1),
@@ -87,6 +90,17 @@ INSERT INTO sfwRecDtl (FormID, FormPK, LevelID, ActID, ActName, DispBtnText, Pas
     ('Payment1', '115:613', '2', 'DECIDE', '決行', '決行', '1', '2026-11-03', '2026-11-03 16:00:00', 3, '李美華', '決行此案件', 3, '李美華', '2026-11-03 16:00:00', '127.0.0.1'),
     ('Payment1', '115:619', '1', 'Approve', '同意', '同意', '1', '2026-11-02', '2026-11-02 10:00:00', 2, '陳大文', '同意此案件', 2, '陳大文', '2026-11-02 10:00:00', '127.0.0.1'),
     ('Payment1', '115:619', '2', 'DECIDE', '決行', '決行', '1', '2026-11-03', '2026-11-03 16:00:00', 603, '抽回決行人', '決行此案件', 603, '抽回決行人', '2026-11-03 16:00:00', '127.0.0.1')
+GO
+
+-- 其餘已完成的單據：第一關由陳大文同意，第二關由決行人決行。
+INSERT INTO sfwRecDtl (FormID, FormPK, LevelID, ActID, ActName, DispBtnText, PassFlag, PassDate, PassDTime, PassUserNo, PassUserName, PassMemo, LoginUserNo, LoginUserName, CreateDTime, ClientIP)
+SELECT FormID, FormPK, '1', 'Approve', '同意', '同意', '1', ExecDate, ExecDTime, 2, '陳大文', '同意此案件', 2, '陳大文', ExecDTime, '127.0.0.1'
+FROM sfwRecMain WHERE FormNumber LIKE 'T6%' AND FinishFlag = '1' AND FormNumber NOT IN ('T613', 'T619')
+GO
+
+INSERT INTO sfwRecDtl (FormID, FormPK, LevelID, ActID, ActName, DispBtnText, PassFlag, PassDate, PassDTime, PassUserNo, PassUserName, PassMemo, LoginUserNo, LoginUserName, CreateDTime, ClientIP)
+SELECT FormID, FormPK, '2', 'DECIDE', '決行', '決行', '1', ExecDate, ExecDTime, ExecUserNo, ExecUserName, '決行此案件', ExecUserNo, ExecUserName, ExecDTime, '127.0.0.1'
+FROM sfwRecMain WHERE FormNumber LIKE 'T6%' AND FinishFlag = '1' AND FormNumber NOT IN ('T613', 'T619')
 GO
 
 INSERT INTO sfwConfirmable (CaseID, FormID, FormPK, WorkUserNo, WorkUserName, FormNumber, Descript, Memo, CreateDTime, CreateUserNo, CreateUserName)

@@ -158,8 +158,8 @@ namespace SignFlow.Tests
         public void LogViewerShowsEverySignOffOfOneForm()
         {
             Site site = Open("LogPrint/LogViewer.aspx?FID=BusBookWash&PK=115:915");
-            Assert.Matches("車輛管理員</td><td>L050</td><td>同意</td><td>車輛可借</td><td>[^<]*2026", site.Html);
-            Assert.Matches("總務決行</td><td>L050</td><td>決行</td><td>准予借車</td><td>[^<]*2026", site.Html);
+            Assert.Matches("車輛管理員</td><td>林測試</td><td>同意</td><td>車輛可借</td><td>[^<]*2026", site.Html);
+            Assert.Matches("總務決行</td><td>林測試</td><td>決行</td><td>准予借車</td><td>[^<]*2026", site.Html);
         }
 
         [Fact]
@@ -168,7 +168,7 @@ namespace SignFlow.Tests
             HttpResponseMessage response = new HttpClient().GetAsync(Site.Url + Root + "LogPrint/Print.aspx?FID=BusBookWash&PK=115:915").Result;
             string body = response.Content.ReadAsStringAsync().Result;
             Assert.Equal("SignLog.xls", response.Content.Headers.ContentDisposition.FileName);
-            Assert.Matches("<table[^>]*>.*<td>總務決行</td><td>L050</td><td>決行</td><td>准予借車</td>.*<td>L0915</td>", body);
+            Assert.Matches("<table[^>]*>.*<td>總務決行</td><td>林測試</td><td>決行</td><td>准予借車</td>.*<td>L0915</td>", body);
         }
 
         [Fact]
@@ -177,7 +177,7 @@ namespace SignFlow.Tests
             Site site = Open("iSignForm/Default.aspx?FID=BusBookWash&PK=115:912");
             Assert.Contains("L0912", site.Html);
             Assert.Contains("公務車預約 清單測試 12", site.Html);
-            Assert.Matches("<td>11</td><td>車輛管理員</td><td>L050</td><td>同意</td>", site.Html);
+            Assert.Matches("<td>11</td><td>車輛管理員</td><td>林測試</td><td>同意</td>", site.Html);
             Assert.Matches("<td>12</td><td>總務決行</td><td>&nbsp;</td><td>未審</td>", site.Html);
         }
 

@@ -16,7 +16,7 @@ namespace SignFlow.Tests
     /// </summary>
     public class SignOffTests
     {
-        private static Site Open(string user, string formID, string formPK, string levelID, string checkCode = null)
+        internal static Site Open(string user, string formID, string formPK, string levelID, string checkCode = null)
         {
             Site site = Site.SignIn(user);
             site.Get("UI.SignFlow.Web/Action/?FID=" + formID + "&PK=" + formPK + "&VID=" + levelID + "&CC="
@@ -51,12 +51,19 @@ namespace SignFlow.Tests
             Site site = Open("2", "Payment0", "115:601", "1");
             Assert.Contains("<td>T601</td>", site.Html);
             Assert.Contains("<td>簽核測試：開啟</td>", site.Html);
-            Assert.Contains("Form/Attach/ATI_sfwAttach.aspx?type=R&amp;FID=Payment0&amp;PK=115%3a601", site.Html);
+            Assert.DoesNotContain("iatturl", site.Html);
             Assert.Contains("單位主管<br />陳大文", site.Html);
             Assert.Contains("<td>2</td><td>決行</td><td>尚未執行</td>", site.Html);
             Assert.Equal("Approve,Sending,Back_to_applicant,REPLACE_DECIDE,back",
                 string.Join(",", Regex.Matches(site.Html, "name=\"actbtns\\$(\\w+)\"").Cast<Match>().Select(m => m.Groups[1].Value)));
             Assert.DoesNotContain("檢查碼不正確", site.Html);
+
+            // A level with an attachment page shows it in a frame, read-only, for this form.
+            DBParam level = new DBParam("@URI", "Form/Attach/ATI_sfwAttach.aspx?type=A");
+            CtrlDB.ExecNonQuery("UPDATE sfwLevel SET TargetURI = @URI WHERE FormID = 'Payment0' AND LevelID = '1'", level);
+            site = Open("2", "Payment0", "115:601", "1");
+            CtrlDB.ExecNonQuery("UPDATE sfwLevel SET TargetURI = '' WHERE FormID = 'Payment0' AND LevelID = '1'", level);
+            Assert.Contains("Form/Attach/ATI_sfwAttach.aspx?type=R&amp;FID=Payment0&amp;PK=115%3a601", site.Html);
 
             site = Open("2", "Payment0", "115:601", "1", "000000");
             Assert.Contains("檢查碼不正確，請從待辦單元重新進入。", site.Html);
