@@ -5,17 +5,15 @@ using System.Collections.Generic;
 
 namespace SqlServerStandIn
 {
-    public enum SqlType { Int, SmallInt, TinyInt, BigInt, Bit, Float, Decimal, DateTime, NVarChar }
+    public enum SqlType { Int, SmallInt, BigInt, Bit, Float, DateTime, NVarChar }
 
     public sealed class Column
     {
         public string Name;
         public SqlType Type;
-        public byte Precision = 18;
-        public byte Scale = 0;
     }
 
-    /// <summary>Rows hold null (NULL), int, short, byte, long, bool, double, decimal, DateTime or string.</summary>
+    /// <summary>Rows hold null (NULL), int, short, long, bool, double, DateTime or string.</summary>
     public sealed class ResultSet
     {
         public List<Column> Columns = new List<Column>();

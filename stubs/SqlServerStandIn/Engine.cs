@@ -20,7 +20,7 @@ namespace SqlServerStandIn
 
         internal static Column ParseType(string decl)
         {
-            Match m = Regex.Match(decl ?? "", @"^\s*(\w+)(?:\s*\(\s*(\w+)\s*(?:,\s*(\d+))?\s*\))?");
+            Match m = Regex.Match(decl ?? "", @"^\s*(\w+)");
             string name = m.Groups[1].Value.ToUpperInvariant();
             Column c = new Column { Type = SqlType.NVarChar };
             switch (name)
@@ -32,36 +32,11 @@ namespace SqlServerStandIn
                 case "SMALLINT":
                     c.Type = SqlType.SmallInt;
                     break;
-                case "TINYINT":
-                    c.Type = SqlType.TinyInt;
-                    break;
-                case "BIGINT":
-                    c.Type = SqlType.BigInt;
-                    break;
                 case "BIT":
                     c.Type = SqlType.Bit;
                     break;
-                case "FLOAT":
-                case "REAL":
-                    c.Type = SqlType.Float;
-                    break;
                 case "DATETIME":
-                case "SMALLDATETIME":
-                case "DATE":
-                case "DATETIME2":
                     c.Type = SqlType.DateTime;
-                    break;
-                case "DECIMAL":
-                case "NUMERIC":
-                    c.Type = SqlType.Decimal;
-                    c.Precision = m.Groups[2].Success ? byte.Parse(m.Groups[2].Value) : (byte)18;
-                    c.Scale = m.Groups[3].Success ? byte.Parse(m.Groups[3].Value) : (byte)0;
-                    break;
-                case "MONEY":
-                case "SMALLMONEY":
-                    c.Type = SqlType.Decimal;
-                    c.Precision = 19;
-                    c.Scale = 4;
                     break;
             }
             return c;
@@ -98,8 +73,6 @@ namespace SqlServerStandIn
             conn.CreateFunction<object, object, object>("tsql_replicate", (a, n) => N(a) == null || N(n) == null || Convert.ToInt64(n) < 0 ? null
                 : string.Concat(Enumerable.Repeat(Str(a), (int)Convert.ToInt64(n))));
             conn.CreateFunction<object>("tsql_convert", a => ConvertTo((string)a[0], N(a[1])));
-            conn.CreateFunction("tsql_getdate", () => DateTime.Now.ToString(Engine.DateFormat, Inv));
-            conn.CreateFunction<object>("tsql_object_id", a => ObjectId(Str(a[0])));
             Rows("CREATE TABLE IF NOT EXISTS __tsql_functions (name TEXT PRIMARY KEY COLLATE NOCASE, params TEXT, body TEXT)");
             foreach (object[] f in Rows("SELECT name, params, body FROM __tsql_functions"))
             {
@@ -196,21 +169,9 @@ namespace SqlServerStandIn
                 case "block":
                     n.Body.ForEach(b => Run(b, results, typed));
                     break;
-                case "begin":
-                    BeginTransaction();
-                    break;
-                case "commit":
-                    Commit();
-                    break;
-                case "rollback":
-                    Rollback();
-                    break;
                 case "func":
                     Register(n.Target, n.Params, n.Sql);
                     Rows("INSERT OR REPLACE INTO __tsql_functions VALUES (?, ?, ?)", n.Target, n.Params, n.Sql);
-                    break;
-                case "dropfunc":
-                    Rows("DELETE FROM __tsql_functions WHERE name = ?", n.Target);
                     break;
             }
         }
@@ -243,8 +204,6 @@ namespace SqlServerStandIn
         {
             switch (c.Type)
             {
-                case SqlType.Decimal:
-                    return "DECIMAL(" + c.Precision + "," + c.Scale + ")";
                 case SqlType.NVarChar:
                     return "NVARCHAR(4000) COLLATE NOCASE";
                 default:
@@ -260,8 +219,7 @@ namespace SqlServerStandIn
                 {
                     Name = (string)r[0],
                     Decl = (string)r[1],
-                    Type = Engine.ParseType((string)r[1]),
-                    Identity = ((string)r[1]).ToUpperInvariant().Contains("IDENTITY")
+                    Type = Engine.ParseType((string)r[1])
                 }).ToList();
                 catalog[table] = cols = cols.Count > 0 ? cols : null;
             }
@@ -290,13 +248,6 @@ namespace SqlServerStandIn
                     args = saved;
                 }
             });
-        }
-
-        object ObjectId(string name)
-        {
-            name = name?.Split('.').Last().Trim('[', ']');
-            return Rows("SELECT 1 FROM sqlite_master WHERE name = ?1 COLLATE NOCASE UNION ALL SELECT 1 FROM sqlite_temp_master WHERE name = ?1 COLLATE NOCASE"
-                + " UNION ALL SELECT 1 FROM __tsql_functions WHERE name = ?1", name).Count > 0 ? (object)1L : null;
         }
 
         #region SQLite statements
@@ -454,7 +405,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < count; i++)
             {
                 Column h = hints[i] ?? (decls[i] != null ? Engine.ParseType(decls[i]) : typed != null && typed.TryGetValue(names[i], out Column t) ? t : Infer(rows, i));
-                Column c = new Column { Name = names[i], Type = h.Type, Precision = h.Precision, Scale = h.Scale };
+                Column c = new Column { Name = names[i], Type = h.Type };
                 object[] values = new object[rows.Count];
                 try
                 {
@@ -511,10 +462,6 @@ namespace SqlServerStandIn
                     return v is string s && bool.TryParse(s, out bool b) ? b : Dec(v) != 0;
                 case SqlType.Float:
                     return v is double d ? d : (double)Dec(v);
-                case SqlType.Decimal:
-                    return Math.Round(Dec(v), c.Scale);
-                case SqlType.TinyInt:
-                    return checked((byte)Dec(v));
                 case SqlType.SmallInt:
                     return checked((short)Dec(v));
                 case SqlType.BigInt:
@@ -589,7 +536,7 @@ namespace SqlServerStandIn
             }
             try
             {
-                return Store(Coerce(v is double d && c.Type != SqlType.Float && c.Type != SqlType.Decimal && c.Type != SqlType.Bit ? Math.Truncate(d) : v, c));
+                return Store(Coerce(v is double d && c.Type != SqlType.Float && c.Type != SqlType.Bit ? Math.Truncate(d) : v, c));
             }
             catch (Exception x) when (x is FormatException || x is OverflowException)
             {

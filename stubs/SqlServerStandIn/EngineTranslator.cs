@@ -14,7 +14,6 @@ namespace SqlServerStandIn
         public string Name;
         public string Decl;
         public Column Type;
-        public bool Identity;
     }
 
     /// <summary>A select-list entry: a star, or one column with its name ("" unnamed, null as SQLite names it) and its type when known.</summary>
@@ -27,7 +26,7 @@ namespace SqlServerStandIn
 
     sealed class Node
     {
-        public string Kind;   // query, exec, ddl, into, if, block, begin, commit, rollback, func, dropfunc, nop
+        public string Kind;   // query, exec, ddl, into, if, block, func
         public string Sql;
         public List<Item> Items;
         public string Target, Identity, Params;
@@ -53,17 +52,13 @@ namespace SqlServerStandIn
 
     sealed class EngineTranslator
     {
-        static readonly HashSet<string> Starters = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "SELECT", "INSERT", "UPDATE", "DELETE", "IF", "BEGIN", "END", "ELSE", "DECLARE", "SET", "CREATE", "DROP",
-            "COMMIT", "ROLLBACK", "USE", "PRINT", "WITH", "RETURN"
+            "SELECT", "INSERT", "UPDATE", "DELETE", "IF", "BEGIN", "END", "ELSE", "DECLARE", "SET", "CREATE",
+            "WITH", "RETURN", "FROM", "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "INTO", "AS", "ON", "JOIN",
+            "INNER", "LEFT", "RIGHT", "OUTER", "AND", "OR", "NOT", "IN", "IS", "LIKE", "BETWEEN", "CASE",
+            "WHEN", "THEN", "VALUES", "NULL", "TOP", "ALL", "BY", "ASC", "DESC", "EXISTS", "DEFAULT"
         };
-        static readonly HashSet<string> Reserved = new HashSet<string>(Starters.Concat(new[]
-        {
-            "FROM", "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "INTO", "AS", "ON", "JOIN",
-            "INNER", "LEFT", "RIGHT", "FULL", "CROSS", "OUTER", "AND", "OR", "NOT", "IN", "IS", "LIKE", "BETWEEN", "CASE",
-            "WHEN", "THEN", "VALUES", "NULL", "TOP", "DISTINCT", "ALL", "BY", "ASC", "DESC", "EXISTS", "DEFAULT"
-        }), StringComparer.OrdinalIgnoreCase);
         static readonly string[] Comparisons = { "=", "<>", "!=", "<", ">", "<=", ">=", "!<", "!>" };
         static readonly Column IntType = new Column { Type = SqlType.Int };
 
@@ -201,11 +196,6 @@ namespace SqlServerStandIn
             }
             if (Accept("BEGIN"))
             {
-                if (Accept("TRAN") || Accept("TRANSACTION"))
-                {
-                    SkipName();
-                    return new Node { Kind = "begin" };
-                }
                 Node block = new Node { Kind = "block", Body = new List<Node>() };
                 while (!Accept("END"))
                 {
@@ -213,48 +203,11 @@ namespace SqlServerStandIn
                 }
                 return block;
             }
-            if (Is("COMMIT") || Is("ROLLBACK"))
-            {
-                string kind = t[p++].Text.ToLowerInvariant();
-                if (!Accept("TRAN") && !Accept("TRANSACTION"))
-                {
-                    Accept("WORK");
-                }
-                SkipName();
-                return new Node { Kind = kind };
-            }
             if (Accept("CREATE"))
             {
                 return Create();
             }
-            if (Accept("DROP"))
-            {
-                if (Accept("FUNCTION"))
-                {
-                    return new Node { Kind = "dropfunc", Target = TableName() };
-                }
-                Expect("TABLE");
-                bool ifExists = Is("IF") && Is("EXISTS", 1);
-                p += ifExists ? 2 : 0;
-                return new Node { Kind = "ddl", Sql = "DROP TABLE " + (ifExists ? "IF EXISTS " : "") + Q(TableName()) };
-            }
-            if (Accept("SET") || Accept("USE") || Accept("PRINT"))
-            {
-                while (!AtEnd && !(Cur.Kind == Tk.Word && Starters.Contains(Cur.Text)))
-                {
-                    p++;
-                }
-                return new Node { Kind = "nop" };
-            }
             throw Error();
-        }
-
-        void SkipName()
-        {
-            if (IsIdent())
-            {
-                p++;
-            }
         }
 
         Node Insert()
@@ -276,7 +229,7 @@ namespace SqlServerStandIn
             }
             else if (defs != null)
             {
-                names = defs.Where(d => !d.Identity).Select(d => d.Name).ToList();
+                names = defs.Select(d => d.Name).ToList();
             }
             List<ColDef> targets = names?.Select(n => defs?.Find(d => string.Equals(d.Name, n, StringComparison.OrdinalIgnoreCase))).ToList();
             string sql = "INSERT INTO " + Q(table) + (names == null ? " " : " (" + string.Join(", ", names.Select(Q)) + ") ");
@@ -370,39 +323,19 @@ namespace SqlServerStandIn
             string table = TableName();
             ExpectOp("(");
             List<string> defs = new List<string>();
-            string trigger = "";
             do
             {
-                if (Accept("CONSTRAINT"))
-                {
-                    Ident();
-                }
                 if (Accept("PRIMARY"))
                 {
                     Expect("KEY");
-                    Clustered();
                     defs.Add("PRIMARY KEY (" + KeyColumns() + ")");
                     continue;
                 }
                 string name = Ident(), type = TypeName(), tail = "";
                 ColDef col = new ColDef { Decl = type, Type = Engine.ParseType(type) };
-                bool identity = false;
                 while (true)
                 {
-                    if (Accept("IDENTITY"))
-                    {
-                        identity = true;
-                        long seed = 1;
-                        if (AcceptOp("("))
-                        {
-                            seed = long.Parse(t[p++].Text);
-                            SkipParens();
-                        }
-                        trigger += "; CREATE TRIGGER " + Q(table + "_" + name + "_identity") + " AFTER INSERT ON " + Q(table) + " WHEN NEW." + Q(name)
-                            + " IS NULL BEGIN UPDATE " + Q(table) + " SET " + Q(name) + " = (SELECT ifnull(max(" + Q(name) + "), " + (seed - 1) + ") + 1 FROM "
-                            + Q(table) + ") WHERE rowid = NEW.rowid; END";
-                    }
-                    else if (Is("NOT") && Is("NULL", 1))
+                    if (Is("NOT") && Is("NULL", 1))
                     {
                         p += 2;
                         tail += " NOT NULL";
@@ -414,12 +347,7 @@ namespace SqlServerStandIn
                     else if (Accept("PRIMARY"))
                     {
                         Expect("KEY");
-                        Clustered();
                         tail += " PRIMARY KEY";
-                    }
-                    else if (Accept("CONSTRAINT") || Accept("COLLATE"))
-                    {
-                        Ident();
                     }
                     else if (!Accept("NULL"))
                     {
@@ -427,11 +355,11 @@ namespace SqlServerStandIn
                     }
                 }
                 bool text = col.Type.Type == SqlType.NVarChar;
-                defs.Add(Q(name) + " " + type.Replace("(MAX)", "") + (identity ? " IDENTITY" : "") + (text ? " COLLATE NOCASE" : "") + (identity ? tail.Replace(" NOT NULL", "") : tail));
+                defs.Add(Q(name) + " " + type.Replace("(MAX)", "") + (text ? " COLLATE NOCASE" : "") + tail);
             }
             while (AcceptOp(","));
             ExpectOp(")");
-            return new Node { Kind = "ddl", Sql = "CREATE TABLE " + Q(table) + " (" + string.Join(", ", defs) + ")" + trigger };
+            return new Node { Kind = "ddl", Sql = "CREATE TABLE " + Q(table) + " (" + string.Join(", ", defs) + ")" };
         }
 
         void SkipParens()
@@ -443,14 +371,6 @@ namespace SqlServerStandIn
                     throw Error();
                 }
                 p++;
-            }
-        }
-
-        void Clustered()
-        {
-            if (!Accept("CLUSTERED"))
-            {
-                Accept("NONCLUSTERED");
             }
         }
 
@@ -506,10 +426,6 @@ namespace SqlServerStandIn
             {
                 Expect("SELECT");
                 sb.Append("SELECT ");
-                if (Accept("DISTINCT"))
-                {
-                    sb.Append("DISTINCT ");
-                }
                 Accept("ALL");
                 if (Accept("TOP"))
                 {
@@ -607,7 +523,7 @@ namespace SqlServerStandIn
                 {
                     join = " JOIN";
                 }
-                else if (Is("LEFT") || Is("RIGHT") || Is("FULL") || Is("CROSS"))
+                else if (Is("LEFT") || Is("RIGHT"))
                 {
                     join = " " + t[p++].Text.ToUpperInvariant() + " JOIN";
                     Accept("OUTER");
@@ -848,7 +764,6 @@ namespace SqlServerStandIn
         {
             ExpectOp("(");
             List<Ex> args = new List<Ex>();
-            string distinct = Accept("DISTINCT") ? "DISTINCT " : "";
             if (AcceptOp("*"))
             {
                 args.Add(new Ex("*"));
@@ -862,7 +777,7 @@ namespace SqlServerStandIn
                 while (AcceptOp(","));
             }
             ExpectOp(")");
-            string a = "(" + distinct + string.Join(", ", args) + ")";
+            string a = "(" + string.Join(", ", args) + ")";
             switch (name.ToUpperInvariant())
             {
                 case "ISNULL":
@@ -875,11 +790,8 @@ namespace SqlServerStandIn
                     return new Ex("substr" + a);
                 case "STRING_AGG":
                     return new Ex("group_concat" + a);
-                case "GETDATE":
-                    return new Ex("tsql_getdate()", new Column { Type = SqlType.DateTime });
                 case "REPLICATE":
-                case "OBJECT_ID":
-                    return new Ex("tsql_" + name.ToLowerInvariant() + a);
+                    return new Ex("tsql_replicate" + a);
                 default:
                     return new Ex(name + a);
             }

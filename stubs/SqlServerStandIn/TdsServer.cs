@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using System.Threading;
 
@@ -16,7 +15,6 @@ namespace SqlServerStandIn
     {
         public static void Run(string dbPath, int port)
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             TcpListener listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Console.WriteLine("Listening on 127.0.0.1:" + port);
@@ -195,81 +193,27 @@ namespace SqlServerStandIn
                 case 0x26: // INTN
                     r.U8();
                     length = r.U8();
-                    p.Type = length == 1 ? SqlType.TinyInt : length == 2 ? SqlType.SmallInt : length == 8 ? SqlType.BigInt : SqlType.Int;
-                    p.Value = length == 0 ? null : length == 1 ? r.U8() : length == 2 ? (short)r.U16() : length == 8 ? r.I64() : (object)r.I32();
-                    break;
-                case 0x68: // BITN
-                    r.U8();
-                    p.Type = SqlType.Bit;
-                    p.Value = r.U8() == 0 ? null : (object)(r.U8() != 0);
-                    break;
-                case 0x6D: // FLTN
-                    r.U8();
-                    length = r.U8();
-                    p.Type = SqlType.Float;
-                    p.Value = length == 0 ? null : length == 4 ? (double)BitConverter.ToSingle(r.Bytes(4), 0) : (object)BitConverter.ToDouble(r.Bytes(8), 0);
-                    break;
-                case 0x6A: // DECIMALN
-                case 0x6C: // NUMERICN
-                    r.U8();
-                    p.Type = SqlType.Decimal;
-                    r.U8();
-                    int decimalScale = r.U8();
-                    length = r.U8();
-                    if (length > 0)
-                    {
-                        bool positive = r.U8() == 1;
-                        BigInteger magnitude = new BigInteger(r.Bytes(length - 1), true);
-                        decimal value = (decimal)magnitude / (decimal)BigInteger.Pow(10, decimalScale);
-                        p.Value = positive ? value : -value;
-                    }
+                    p.Type = length == 2 ? SqlType.SmallInt : SqlType.Int;
+                    p.Value = length == 0 ? null : length == 2 ? (short)r.U16() : (object)r.I32();
                     break;
                 case 0x6F: // DATETIMN
                     r.U8();
                     length = r.U8();
                     p.Type = SqlType.DateTime;
-                    if (length == 4)
-                    {
-                        p.Value = new DateTime(1900, 1, 1).AddDays(r.U16()).AddMinutes(r.U16());
-                    }
-                    else if (length == 8)
+                    if (length == 8)
                     {
                         p.Value = new DateTime(1900, 1, 1).AddDays(r.I32()).AddMilliseconds(Math.Round((uint)r.I32() * 10 / 3.0));
                     }
                     break;
-                case 0x2A: // DATETIME2N
-                case 0x28: // DATEN
-                    int scale = type == 0x2A ? r.U8() : 0;
-                    length = r.U8();
-                    p.Type = SqlType.DateTime;
-                    if (length > 0)
-                    {
-                        byte[] time = new byte[8];
-                        Array.Copy(r.Bytes(length - 3), time, length - 3);
-                        byte[] date = r.Bytes(3);
-                        p.Value = new DateTime(1, 1, 1).AddDays(date[0] | date[1] << 8 | date[2] << 16)
-                            .AddTicks(BitConverter.ToInt64(time, 0) * (long)Math.Pow(10, 7 - scale));
-                    }
-                    break;
                 case 0xE7: // NVARCHAR
-                case 0xEF: // NCHAR
-                case 0xA7: // VARCHAR
-                case 0xAF: // CHAR
-                case 0x63: // NTEXT
-                case 0x23: // TEXT
-                    bool isLong = type == 0x63 || type == 0x23;
-                    bool isPlp = !isLong && r.U16() == 0xFFFF;
-                    if (isLong)
-                    {
-                        r.I32();
-                    }
+                    bool isPlp = r.U16() == 0xFFFF;
                     r.Bytes(5);
                     p.Type = SqlType.NVarChar;
-                    int size = isPlp ? 0 : isLong ? r.I32() : r.U16();
-                    byte[] bytes = isPlp ? r.Plp() : size == -1 || size == 0xFFFF && !isLong ? null : r.Bytes(size);
+                    int size = isPlp ? 0 : r.U16();
+                    byte[] bytes = isPlp ? r.Plp() : size == 0xFFFF ? null : r.Bytes(size);
                     if (bytes != null)
                     {
-                        p.Value = (type == 0xE7 || type == 0xEF || type == 0x63 ? Encoding.Unicode : Encoding.GetEncoding(950)).GetString(bytes);
+                        p.Value = Encoding.Unicode.GetString(bytes);
                     }
                     break;
                 default:
@@ -365,7 +309,6 @@ namespace SqlServerStandIn
         public byte U8() => Data[Pos++];
         public int U16() => U8() | U8() << 8;
         public int I32() => BitConverter.ToInt32(Bytes(4), 0);
-        public long I64() => BitConverter.ToInt64(Bytes(8), 0);
         public string Chars(int count) => Encoding.Unicode.GetString(Bytes(count * 2));
 
         public byte[] Plp()

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Numerics;
 using System.Text;
 
 namespace SqlServerStandIn
@@ -138,11 +137,9 @@ namespace SqlServerStandIn
                 {
                     case SqlType.Int: w.Write(new byte[] { 0x26, 4 }); break;
                     case SqlType.SmallInt: w.Write(new byte[] { 0x26, 2 }); break;
-                    case SqlType.TinyInt: w.Write(new byte[] { 0x26, 1 }); break;
                     case SqlType.BigInt: w.Write(new byte[] { 0x26, 8 }); break;
                     case SqlType.Bit: w.Write(new byte[] { 0x68, 1 }); break;
                     case SqlType.Float: w.Write(new byte[] { 0x6D, 8 }); break;
-                    case SqlType.Decimal: w.Write(new byte[] { 0x6A, 17, c.Precision, c.Scale }); break;
                     case SqlType.DateTime: w.Write(new byte[] { 0x6F, 8 }); break;
                     default:
                         isMax[i] = rs.Rows.Exists(row => row[i] != null && ToText(row[i]).Length > 4000);
@@ -186,24 +183,11 @@ namespace SqlServerStandIn
             {
                 case SqlType.Int: w.Write((byte)4); w.Write(Convert.ToInt32(v, inv)); break;
                 case SqlType.SmallInt: w.Write((byte)2); w.Write(Convert.ToInt16(v, inv)); break;
-                case SqlType.TinyInt: w.Write((byte)1); w.Write(Convert.ToByte(v, inv)); break;
                 case SqlType.BigInt: w.Write((byte)8); w.Write(Convert.ToInt64(v, inv)); break;
                 case SqlType.Float: w.Write((byte)8); w.Write(Convert.ToDouble(v, inv)); break;
                 case SqlType.Bit:
                     w.Write((byte)1);
                     w.Write((byte)((v is string s ? s.Trim() == "1" || s.Trim().Equals("true", StringComparison.OrdinalIgnoreCase) : Convert.ToBoolean(v, inv)) ? 1 : 0));
-                    break;
-                case SqlType.Decimal:
-                    decimal m = decimal.Round(Convert.ToDecimal(v, inv), Math.Min((int)c.Scale, 28));
-                    int[] bits = decimal.GetBits(m);
-                    BigInteger magnitude = ((BigInteger)(uint)bits[2] << 64 | (BigInteger)(uint)bits[1] << 32 | (uint)bits[0])
-                        * BigInteger.Pow(10, c.Scale - ((bits[3] >> 16) & 0xFF));
-                    byte[] digits = new byte[16];
-                    byte[] raw = magnitude.ToByteArray(true);
-                    Array.Copy(raw, digits, Math.Min(raw.Length, 16));
-                    w.Write((byte)17);
-                    w.Write((byte)(m < 0 ? 0 : 1));
-                    w.Write(digits);
                     break;
                 case SqlType.DateTime:
                     DateTime d = v is DateTime dt ? dt : DateTime.Parse(Convert.ToString(v, inv), inv);

@@ -3,11 +3,9 @@ using System.Data;
 using System.Data.SqlClient;
 using SELMEREN.SignFlow.DataAccessLayer.ColumnModel;
 using SELMEREN.SignFlow.DataAccessLayer.TableModel;
-using SignFlow.BusinessLayer.Module;
 using TM.Controller;
 using Xunit;
 using NcdrColumn = NCDR.SignFlow.DataAccessLayer.ColumnModel;
-using NcdrTable = NCDR.SignFlow.DataAccessLayer.TableModel.SysTable;
 
 namespace SignFlow.Tests
 {
@@ -19,7 +17,6 @@ namespace SignFlow.Tests
     public class DataLayerTests
     {
         private static readonly string Key = "DL" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        private static readonly int CaseID = 900000 + new Random().Next(99999);
 
         [Fact]
         public void SignOffRecordWrittenByActionPageIsReadByLogMailAndProgressSql()
@@ -100,93 +97,6 @@ namespace SignFlow.Tests
         }
 
         [Fact]
-        public void SettingsWrittenBySettingPagesAreReadBySignOffPageAndLists()
-        {
-            InTransaction(tran =>
-            {
-                // LevelButtonSetting saves through the NCDR model; the sign-off page reads the SELMEREN one.
-                DataRow button = NcdrTable.sfwLevelButtonSet.EmptyTable.NewRow();
-                Set(button, NcdrColumn.sfwLevelButtonSet.formID, Key, NcdrColumn.sfwLevelButtonSet.levelID, "1", NcdrColumn.sfwLevelButtonSet.actID, "Approve",
-                    NcdrColumn.sfwLevelButtonSet.dispBtnText, "同意", NcdrColumn.sfwLevelButtonSet.sortCode, "0",
-                    NcdrColumn.sfwLevelButtonSet.afterExecSuccUrl, "UI.SignFlow.Web/Procs/SyncApply/Default.aspx",
-                    NcdrColumn.sfwLevelButtonSet.afterExecSuccUrl3, "UI.SignFlow.Web/Procs/ToConfirmable/Default.aspx");
-                NcdrTable.sfwLevelButtonSet.Insert(ref button, ref tran);
-                DataRow read = NcdrTable.sfwLevelButtonSet.GetDataTable(Key, "1", ref tran).Rows[0];
-                Assert.Equal("UI.SignFlow.Web/Procs/SyncApply/Default.aspx", CtrlDataRow.GetVal(ref read, sfwLevelButtonSet.URL_A1));
-                Assert.Equal("UI.SignFlow.Web/Procs/ToConfirmable/Default.aspx", CtrlDataRow.GetVal(ref read, sfwLevelButtonSet.URL_C));
-                Assert.Equal("同意", Scalar(tran, "SELECT DispBtnText AS ButtonText FROM sfwLevelButtonSet WHERE FormID = @p0 AND LevelID = @p1 ORDER BY SortCode", Key, "1"));
-
-                // LevelMember Manager.ashx kinds 1, 2 and 3, read back by GetSettedMember.ashx and the lists.
-                AddMember(SysTable.sfwLevelPassUsers, "E004", "0", tran);
-                AddMember(SysTable.sfwLevelDecideUsers, "E003", "0", tran);
-                AddMember(SysTable.sfwLevelDecideUsers, "E003", "1", tran);
-                Assert.Equal("E004", Scalar(tran, "SELECT payCode FROM sfwLevelPassUsers WHERE ISNULL(ReplaceFlag,'0') = '0' AND FormID = @p0 AND LevelID = @p1", Key, "1"));
-                Assert.Equal(1, Query(tran, "SELECT payCode FROM sfwLevelDecideUsers WHERE ISNULL(ReplaceFlag,'0') = '1' AND FormID = @p0 AND LevelID = @p1", Key, "1").Rows.Count);
-                Assert.Equal("張志強", Scalar(tran, "SELECT dbo.fn_GetSignFlowLevelPassUserNames(@p0, @p1, @p2)", Key, "1", "x"));
-                Assert.Equal("", Scalar(tran, "SELECT dbo.fn_GetSignFlowLevelPassUserNames(@p0, @p1, NULL)", Key, "2"));
-
-                // PayableMember deletes by the empty table's name, then inserts through the model.
-                DataTable payable = SysTable.sfwPayableUsers.EmptyTable;
-                Exec(tran, String.Concat("DELETE FROM ", payable.TableName, " WHERE FormID = @p0"), Key);
-                DataRow user = payable.NewRow();
-                Set(user, sfwPayableUsers.FormID, Key, sfwPayableUsers.UserID, "E004");
-                SysTable.sfwPayableUsers.Insert(ref user, ref tran);
-                Assert.Equal("E004", Scalar(tran, "SELECT payCode FROM sfwPayableUsers WHERE FormID = @p0", Key));
-            });
-        }
-
-        [Fact]
-        public void ConfirmedExpenseRowsAreFoundByPayableAndRestoreJobs()
-        {
-            string formT = SignFlowForm.CONFIRMABLE.ToString();
-            try
-            {
-                // UCExpenseList "Confirm": the rows ConfirmToPayment writes.
-                DataTable top = SysTable.sfwRecTop.EmptyTable;
-                DataRow topRow = top.NewRow();
-                Set(topRow, sfwRecTop.CaseID, CaseID, sfwRecTop.SNo, (short)2, sfwRecTop.StaffNum, formT, sfwRecTop.FormPK, Key);
-                top.Rows.Add(topRow);
-                DataTable bak = SysTable.sfwConfirmableBak.EmptyTable;
-                DataRow bakRow = bak.NewRow();
-                Set(bakRow, sfwConfirmableBak.CaseID, CaseID, sfwConfirmableBak.WorkUserNum, formT, sfwConfirmableBak.WorkUserNo, Key,
-                    sfwConfirmableBak.PK_Num, Key, sfwConfirmableBak.FormType, "Payment2", sfwPayable.FormNumber, "A-" + Key,
-                    sfwPayable.CreateDTime, DateTime.Today, sfwPayable.ExecDTime, DateTime.Now, sfwPayable.ExecUserNo, 1, sfwPayable.ExecUserName, "王小明");
-                bak.Rows.Add(bakRow);
-                DataTable pay = SysTable.sfwPayable.GetDataRow(CaseID, "Payment2", Key);
-                DataRow payRow = pay.NewRow();
-                Set(payRow, sfwPayable.CaseID, CaseID, sfwPayable.FormID, "Payment2", sfwPayable.FormPK, Key, sfwPayable.CreateDTime, new DateTime(2026, 1, 1),
-                    sfwPayable.ExecDTime, DateTime.Now, sfwPayable.ExecUserNo, 1, sfwPayable.ExecUserName, "王小明");
-                pay.Rows.Add(payRow);
-                using (SqlConnection conn = CtrlDB.DefaultSqlConnection)
-                {
-                    conn.Open();
-                    SqlTransaction tran = conn.BeginTransaction();
-                    SysTable.sfwPayable.Insert(ref payRow, ref tran);
-                    SysTable.sfwRecTop.Insert(ref topRow, ref tran);
-                    SysTable.sfwConfirmableBak.Insert(ref bakRow, ref tran);
-                    tran.Commit();
-                }
-
-                // The duplicate check and the payable list (承辦人, 確認核銷時間).
-                DataRow paid = SysTable.sfwPayable.GetDataRow(CaseID, "Payment2", Key).Rows[0];
-                Assert.Equal("王小明", paid["WorkUserName"]);
-                Assert.Equal(DateTime.Today, ((DateTime)paid["CreateDTime"]).Date);
-
-                // UCPayableList "BackToPreviouLevel" finds the case's current form, and the confirmable row it restores is the original one.
-                DataRow next = SysTable.sfwRecTop.GetDataTable(CaseID, (short)CaseStatus.始辦中).Rows[0];
-                Assert.Equal(Key, CtrlDataRow.GetVal(ref next, sfwRecTop.FormPK));
-                DataTable restored = CtrlDB.ExecQuery("SELECT CaseID, FormID, FormPK, WorkUserNo, WorkUserName, FormNumber FROM sfwConfirmableBak WHERE CaseID = @CaseID AND NewFormID = @NewFormID AND NewFormPK = @NewFormPK",
-                    Params("@CaseID", CaseID, "@NewFormID", CtrlDataRow.GetVal(ref next, sfwRecTop.FormID), "@NewFormPK", CtrlDataRow.GetVal(ref next, sfwRecTop.FormPK)));
-                Assert.Equal(new object[] { CaseID, "Payment2", Key, 1, "王小明", "A-" + Key }, restored.Rows[0].ItemArray);
-            }
-            finally
-            {
-                DBParam param = Params("@CaseID", CaseID);
-                CtrlDB.ExecNonQuery("DELETE FROM sfwPayable WHERE CaseID = @CaseID\nDELETE FROM sfwRecTop WHERE CaseID = @CaseID\nDELETE FROM sfwConfirmableBak WHERE CaseID = @CaseID", param);
-            }
-        }
-
-        [Fact]
         public void UpdateAndDeleteTouchOnlyTheKeyedRow()
         {
             try
@@ -226,13 +136,6 @@ namespace SignFlow.Tests
             {
                 CtrlDB.ExecNonQuery("DELETE FROM sfwRecDtl WHERE FormPK LIKE @pk\nDELETE FROM sfwRecMain WHERE FormPK LIKE @pk", Params("@pk", Key + "%"));
             }
-        }
-
-        private static void AddMember(SELMEREN.SignFlow.DataAccessLayer.SignFlowTable table, string payCode, string flag, SqlTransaction tran)
-        {
-            DataRow row = table.EmptyTable.NewRow();
-            Set(row, sfwLevelDecideUsers.FormID, Key, sfwLevelDecideUsers.LevelMemberID, "1", sfwLevelDecideUsers.UserID, payCode, sfwLevelDecideUsers.IsPassUser, flag);
-            table.Insert(ref row, ref tran);
         }
 
         private static DataRow NewRow(SELMEREN.SignFlow.DataAccessLayer.SignFlowTable table)

@@ -30,10 +30,6 @@ namespace TM.Controller
         public static DataTable ExecQuery(string sql, DBParam param)
         {
             DataTable table = new DataTable();
-            if (string.IsNullOrWhiteSpace(sql))
-            {
-                return table;
-            }
             using (SqlConnection conn = DefaultSqlConnection)
             using (SqlCommand command = CreateCommand(sql, param, conn, null))
             using (SqlDataAdapter adapter = new SqlDataAdapter(command))
