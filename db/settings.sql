@@ -61,8 +61,9 @@ FROM sfwForm WHERE StageName IS NOT NULL
 GO
 
 -- 第二關：同意（完成流程）、退上一關、退承辦人、決行；同意與決行執行與代為決行相同的頁面。
+-- 同意的訊息「您已經同意了這個關卡」沒有句號，它的提示以「，」接上。
 INSERT INTO sfwLevelButtonSet (FormID, LevelID, ActID, ActName, DispBtnText, SortCode, URL_A1, URL_A2, ExecProcsAfterHint)
-SELECT FormID, '2', 'Approve', '同意', '同意', 0, URL_A1, URL_A2, ExecProcsAfterHint
+SELECT FormID, '2', 'Approve', '同意', '同意', 0, URL_A1, URL_A2, '，' + ExecProcsAfterHint
 FROM sfwLevelButtonSet WHERE LevelID = '1' AND ActID = 'REPLACE_DECIDE'
 GO
 

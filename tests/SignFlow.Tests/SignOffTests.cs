@@ -87,6 +87,7 @@ namespace SignFlow.Tests
         {
             Site site = Open("3", "Payment0", "115:603", "2");
             site.Click("actbtns$Approve");
+            Assert.Contains("您已經同意了這個關卡，已轉交承辦人確認核銷。", site.Html);
             Assert.Equal("1|1|李美華", Row("SELECT FinishFlag, ExecFlag, ExecUserName FROM sfwRecMain WHERE FormPK = @PK", "115:603"));
             Assert.Equal("1|1|李美華", Row("SELECT acmPassFlag, acmReadyFlag, acmPassUser FROM actMain WHERE acmNo = 603", null));
             Assert.Equal("1", Row("SELECT COUNT(*) FROM sfwConfirmable WHERE CaseID = 603 AND FormPK = @PK", "115:603"));
