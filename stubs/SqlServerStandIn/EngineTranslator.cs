@@ -467,18 +467,24 @@ namespace SqlServerStandIn
             }
             if (Accept("ORDER"))
             {
-                Expect("BY");
-                List<string> keys = new List<string>();
-                do
-                {
-                    string key = Expr().Sql;
-                    keys.Add(Accept("DESC") ? key + " DESC" : key);
-                    Accept("ASC");
-                }
-                while (AcceptOp(","));
-                sb.Append(" ORDER BY ").Append(string.Join(", ", keys));
+                sb.Append(OrderBy());
             }
             return limit == null ? sb.ToString() : sb.Append(" LIMIT ").Append(limit).ToString();
+        }
+
+        /// <summary>The keys after ORDER, as " ORDER BY ...".</summary>
+        string OrderBy()
+        {
+            Expect("BY");
+            List<string> keys = new List<string>();
+            do
+            {
+                string key = Expr().Sql;
+                keys.Add(Accept("DESC") ? key + " DESC" : key);
+                Accept("ASC");
+            }
+            while (AcceptOp(","));
+            return " ORDER BY " + string.Join(", ", keys);
         }
 
         string SelectItem(Node into, ColDef target)
@@ -792,6 +798,13 @@ namespace SqlServerStandIn
                     return new Ex("group_concat" + a);
                 case "REPLICATE":
                     return new Ex("tsql_replicate" + a);
+                case "ROW_NUMBER":
+                    Expect("OVER");
+                    ExpectOp("(");
+                    Expect("ORDER");
+                    string over = OrderBy();
+                    ExpectOp(")");
+                    return new Ex("row_number() OVER (" + over.Trim() + ")", IntType);
                 default:
                     return new Ex(name + a);
             }

@@ -96,12 +96,14 @@ namespace SignFlow.Tests
         [Fact]
         public void ReadyToDoListsUnfinishedFormsThatReachTheUserLater()
         {
-            // L0914 waits at level 11 of someone else and reaches L050 at level 12; L0916 is finished.
+            // L0914 waits at level 11 of someone else and reaches L050 at level 12; L0916 is finished. Each level
+            // still to reach L050 is a row, named after the level unless it is the first.
             Site site = Open("ReadyTodo/?" + SysModule.FILTER_DESCRIPT_NAME + "=" + HttpUtility.UrlEncode("待辦確認"));
-            Assert.Equal("L0914,L0913", Numbers(site));
+            Assert.Equal("L0914,L0914,L0913,L0913", Numbers(site));
+            Assert.Contains("<td>主管確認</td>", site.Html);
             Assert.Contains("id=\"menubar_td2\" class=\"current\"", site.Html);
-            site.Get(Root + "ReadyTodo/?page=2");
-            Assert.Equal("L0904,L0903,L0902,L0901", Numbers(site));
+            site.Get(Root + "ReadyTodo/?page=3");
+            Assert.Equal("L0904,L0903,L0903,L0902,L0902,L0901,L0901", Numbers(site));
             AssertNoMatchAndPastLastPage("ReadyTodo/");
         }
 

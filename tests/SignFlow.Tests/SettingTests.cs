@@ -47,7 +47,7 @@ namespace SignFlow.Tests
             });
             Assert.Contains("儲存設定成功。", site.Html);
 
-            site.Get("UI.SignFlow.Web/Action/?FID=PaymentRecord&PK=115:701&VID=1");
+            site = SignOffTests.Open("70", "PaymentRecord", "115:701", "1");
             IEnumerable<string> buttons = Regex.Matches(site.Html, "name=\"actbtns\\$(\\w+)\" value=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value + "=" + m.Groups[2].Value);
             Assert.Equal("DECIDE=決行,Approve=核可,back=回上頁", string.Join(",", buttons));
             DBParam param = new DBParam("@FormID", "PaymentRecord");

@@ -46,7 +46,7 @@ namespace SignFlow.Tests
         }
 
         [Fact]
-        public void OpeningShowsTheFormItsLevelsAndOneButtonPerActionAndAWrongCheckCodeIsTold()
+        public void OpeningShowsTheFormItsLevelsAndOneButtonPerActionAndAWrongCheckCodeIsRefused()
         {
             Site site = Open("2", "Payment0", "115:601", "1");
             Assert.Contains("<td>T601</td>", site.Html);
@@ -67,6 +67,9 @@ namespace SignFlow.Tests
 
             site = Open("2", "Payment0", "115:601", "1", "000000");
             Assert.Contains("檢查碼不正確，請從待辦單元重新進入。", site.Html);
+            Assert.DoesNotContain("actbtns$", site.Html);
+            site.Click("actbtns$Approve");
+            Assert.Equal("1", Row("SELECT CurrentLevelID FROM sfwRecMain WHERE FormPK = @PK", "115:601"));
         }
 
         [Fact]
@@ -171,6 +174,7 @@ namespace SignFlow.Tests
             Assert.Equal("2|1|1", Row("SELECT CurrentLevelID, FinishFlag, ExecFlag FROM sfwRecMain WHERE FormPK = @PK", "115:610:115:0:1"));
             Assert.Equal("2|2|1", Row("SELECT (SELECT COUNT(*) FROM sfwRecDtl WHERE FormPK = @PK), (SELECT COUNT(*) FROM sfwRecDtlLog WHERE FormPK = @PK), (SELECT COUNT(*) FROM sfwPayable WHERE CaseID = 610 AND FormPK = @PK)", "115:610:115:0:1"));
             Assert.Equal("1|1", Row("SELECT (SELECT acpPassFlag FROM actPay WHERE acmNo = 610), (SELECT acpPassFlag FROM actPay1 WHERE acmNo = 610)", null));
+            Assert.Equal("1|1", Row("SELECT (SELECT COUNT(*) FROM actPay P, sfwRecMain RM WHERE P.acmNo = 610 AND RM.FormPK = @PK AND P.acpPassDTime = RM.ExecDTime), (SELECT COUNT(*) FROM actPay1 P, sfwRecMain RM WHERE P.acmNo = 610 AND RM.FormPK = @PK AND P.acpPassDTime = RM.ExecDTime)", "115:610:115:0:1"));
         }
     }
 }

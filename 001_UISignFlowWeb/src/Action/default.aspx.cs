@@ -60,7 +60,7 @@ namespace UI.SignFlow.Web.Action
             {
                 url.Value = (Request.UrlReferrer != null) ? Request.UrlReferrer.AbsoluteUri : string.Empty;
             }
-            if (isredirect.Value != "1")
+            if (isredirect.Value != "1" && CtrlEncryption.GetMD5Text(FormID + FormPK + LevelID).Substring(25, 6) == Request[SysModule.CHECK_CODE_NAME])
             {
                 actbtns.OnActionButtonClick += new ascx.UCActionButton.OnActionButtonClickEventHandler(actbtns_OnActionButtonClick);
 
@@ -600,9 +600,16 @@ namespace UI.SignFlow.Web.Action
                 //2011/01/20 執行“退經辦人”的時候，為”應付帳款”的表單需要作其他處理。
                 if (FormID == SignFlowForm.SubPayable.ToString())
                 {
-                    EXEC_PROC_BACK_TO_APPLICANT_FOR_PRE_EXPENSE(FormID, FormPK, LevelID, e);
-                    AfterExecProc(FormID, LevelID, e, "退承辦人動作已完成。",
-                                   true, SysModule.SignFlowAbsoluteUri + "Todo", "執行退承辦人已完成，現在畫面即將轉頁至待辦事項單元。");
+                    try
+                    {
+                        EXEC_PROC_BACK_TO_APPLICANT_FOR_PRE_EXPENSE(FormID, FormPK, LevelID, e);
+                        AfterExecProc(FormID, LevelID, e, "退承辦人動作已完成。",
+                                       true, SysModule.SignFlowAbsoluteUri + "Todo", "執行退承辦人已完成，現在畫面即將轉頁至待辦事項單元。");
+                    }
+                    catch (Exception ex)
+                    {
+                        MessagePanel1.Show(ex.Message, MessagePanelIcon.Error1);
+                    }
                     return;
                 }
 

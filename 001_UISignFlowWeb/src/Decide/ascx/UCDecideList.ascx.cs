@@ -30,7 +30,7 @@ namespace UI.SignFlow.Web.Decide.ascx
             DBParam param = new DBParam();
             
             sql.SQL = "SELECT";
-            sql.SQL = "IDENTITY(INT,1,1) AS RowID";
+            sql.SQL = "ROW_NUMBER() OVER (ORDER BY ExecDate DESC) AS RowID";
             sql.SQL = ",FormID";
             sql.SQL = ",FormPK";
             sql.SQL = ",FormNumber AS '請購編號'";
@@ -88,7 +88,7 @@ namespace UI.SignFlow.Web.Decide.ascx
             
 
             sql.SQL = "SELECT (SELECT COUNT(*) FROM #TB) AS [RowCount], *";
-            sql.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID";
+            sql.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID ORDER BY RowID";
             param.Add("@BeginRowID", BeginRowID);
             param.Add("@EndRowID", EndRowID);
             DataTable Datum = CtrlDB.ExecQuery(sql, param);

@@ -19,7 +19,7 @@ namespace UI.SignFlow.Web.LogPrint.ascx
 
 
             nDB.SQL = "SELECT";
-            nDB.SQL = "IDENTITY(INT,1,1) AS RowID";
+            nDB.SQL = "ROW_NUMBER() OVER (ORDER BY CreateDTime DESC) AS RowID";
             nDB.SQL = ",FormID";
             nDB.SQL = ",FormPK";
             nDB.SQL = ",RM.CurrentLevelID AS LevelID";
@@ -52,7 +52,7 @@ namespace UI.SignFlow.Web.LogPrint.ascx
             }
             nDB.SQL = "ORDER BY 流程開始時間 DESC";
             nDB.SQL = "SELECT (SELECT COUNT(*) FROM #TB) AS [RowCount], *";
-            nDB.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID";
+            nDB.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID ORDER BY RowID";
 
             nParam.Add("@BeginRowID", BeginRowID);
             nParam.Add("@EndRowID", EndRowID);

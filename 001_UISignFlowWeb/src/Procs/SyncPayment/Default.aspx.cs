@@ -49,9 +49,9 @@ namespace UI.SignFlow.Web.Procs.SyncPayment
                 cmd.SQL = "		,acpPassDate = (CASE ISNULL(FinishFlag,'0') WHEN '1' THEN ExecDate ELSE NULL END)";
                 cmd.SQL = "		,acpPassDTime = (";
                 cmd.SQL = "			CASE";
-                // When the flow has an execution time, the existing pass time is kept; otherwise
-                // it takes the flow's null execution time.
-                cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NOT NULL) THEN acpPassDTime ";
+                // A finished flow stores its execution time; an unfinished one keeps the existing
+                // pass time when the flow has an execution time.
+                cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NOT NULL) THEN ExecDTime ";
                 cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NULL) THEN ExecDTime";
                 cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '0' AND ExecDTime IS NOT NULL) THEN acpPassDTime";
                 cmd.SQL = "				ELSE ExecDTime ";
@@ -68,7 +68,7 @@ namespace UI.SignFlow.Web.Procs.SyncPayment
                 cmd.SQL = "		,acpPassDate = (CASE ISNULL(FinishFlag,'0') WHEN '1' THEN ExecDate ELSE NULL END)";
                 cmd.SQL = "		,acpPassDTime = (";
                 cmd.SQL = "			CASE";
-                cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NOT NULL) THEN acpPassDTime ";
+                cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NOT NULL) THEN ExecDTime ";
                 cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '1' AND ExecDTime IS NULL) THEN ExecDTime";
                 cmd.SQL = "				WHEN (ISNULL(FinishFlag,'0') = '0' AND ExecDTime IS NOT NULL) THEN acpPassDTime";
                 cmd.SQL = "				ELSE ExecDTime ";

@@ -23,7 +23,7 @@ namespace UI.SignFlow.Web.ReadyTodo.ascx
             SQLScript script = new SQLScript();
             DBParam param = new DBParam();
             script.SQL = "SELECT";
-            script.SQL = "IDENTITY(INT,1,1) AS RowID";
+            script.SQL = "ROW_NUMBER() OVER (ORDER BY 流程開始時間 DESC) AS RowID";
             script.SQL = ",*";
             script.SQL = "INTO #TB";
             script.SQL = "FROM (";
@@ -36,8 +36,8 @@ namespace UI.SignFlow.Web.ReadyTodo.ascx
             script.SQL = "\t,TB1.Descript AS '說明'";
             script.SQL = "\t,TB1.CreateDTime AS '流程開始時間'";
             script.SQL = "\t,(CASE TB1.LevelID";
-            script.SQL = "\t\tWHEN (SELECT TOP 1 LevelID FROM sfwLevel WHERE LevelID = TB1.LevelID) THEN '第一關'";
-            script.SQL = "\t\tELSE (SELECT LevelName FROM sfwLevel WHERE LevelID = TB1.LevelID)";
+            script.SQL = "\t\tWHEN (SELECT TOP 1 LevelID FROM sfwLevel WHERE FormID = TB1.FormID ORDER BY LevelID) THEN '第一關'";
+            script.SQL = "\t\tELSE (SELECT LevelName FROM sfwLevel WHERE FormID = TB1.FormID AND LevelID = TB1.LevelID)";
             script.SQL = "\tEND) AS '目前表單位置'";
             script.SQL = "\tFROM sfwRecDtl RD RIGHT JOIN (";
             script.SQL = "\t\tSELECT ";
@@ -96,7 +96,7 @@ namespace UI.SignFlow.Web.ReadyTodo.ascx
             script.SQL = "GROUP BY FormID, FormPK, 表單類型名稱, 承辦人, 請購編號, 說明, 流程開始時間, 目前表單位置";
             script.SQL = "ORDER BY 流程開始時間 DESC";
             script.SQL = "SELECT (SELECT COUNT(*) FROM #TB) AS [RowCount], *";
-            script.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID";
+            script.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID ORDER BY RowID";
             param.Add("@BeginRowID", BeginRowID);
             param.Add("@EndRowID", EndRowID);
             param.Add("@payCode", payCode);

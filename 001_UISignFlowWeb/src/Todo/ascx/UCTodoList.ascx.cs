@@ -70,7 +70,7 @@ namespace UI.SignFlow.Web.Todo.ascx
             DBParam p = new DBParam();
 
             s.SQL = "SELECT";
-            s.SQL = "IDENTITY(INT,1,1) AS RowID";
+            s.SQL = "ROW_NUMBER() OVER (ORDER BY CreateDTime DESC) AS RowID";
             s.SQL = ",FormID";
             s.SQL = ",FormPK";
             s.SQL = ",RM.CurrentLevelID AS LevelID";
@@ -123,7 +123,7 @@ namespace UI.SignFlow.Web.Todo.ascx
             s.SQL = "ORDER BY 流程開始時間 DESC";
 
             s.SQL = "SELECT (SELECT COUNT(*) FROM #TB) AS [RowCount], *";
-            s.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID";
+            s.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID ORDER BY RowID";
 
             p.Add("@BeginRowID", BeginRowID);
             p.Add("@EndRowID", EndRowID);

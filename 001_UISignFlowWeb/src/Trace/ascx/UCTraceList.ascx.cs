@@ -31,10 +31,9 @@ namespace UI.SignFlow.Web.Trace.ascx
             DBParam args = new DBParam();
 
             prog.SQL = "SELECT";
-            // IDENTITY with SELECT INTO numbers rows from 1 in the ORDER BY of this same
-            // statement, newest start time first, so RowID gives the paging order. Changing the
-            // ORDER BY below changes which rows fall on each page.
-            prog.SQL = "IDENTITY(INT,1,1) AS RowID";
+            // ROW_NUMBER numbers rows from 1, newest start time first, so RowID gives the paging
+            // order, and each page is read back in RowID order.
+            prog.SQL = "ROW_NUMBER() OVER (ORDER BY CreateDTime DESC) AS RowID";
             prog.SQL = ",FormID";
             prog.SQL = ",FormPK";
             prog.SQL = ",FormNumber AS '請購編號'";
@@ -105,7 +104,7 @@ namespace UI.SignFlow.Web.Trace.ascx
             // Every returned row carries the full filtered count, so one round trip gives both the
             // page and the total for the pager.
             prog.SQL = "SELECT (SELECT COUNT(*) FROM #TB) AS [RowCount], *";
-            prog.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID";
+            prog.SQL = "FROM #TB WHERE RowID BETWEEN @BeginRowID AND @EndRowID ORDER BY RowID";
             args.Add("@BeginRowID", BeginRowID);
             args.Add("@EndRowID", EndRowID);
             DataTable tbl = CtrlDB.ExecQuery(prog,args);

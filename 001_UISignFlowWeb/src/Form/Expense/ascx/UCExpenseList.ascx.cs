@@ -220,9 +220,9 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
                                         + "?" + webParam.ToString());
                                     
                                 }
-                                catch (Exception ex)
+                                catch
                                 {
-                                    AddMessage += "<br />" + ex.Message;
+                                    throw;
                                 }
                             }
                         }

@@ -96,9 +96,9 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
                                 {
                                     Server.Execute(SysModule.GetRelativePath(CurrentPath, syncpath) + "?" + wp.ToString());
                                 }
-                                catch (Exception o)
+                                catch
                                 {
-                                    Msg += "<br />" + o.Message;
+                                    throw;
                                 }
                             }
                         }
