@@ -29,8 +29,8 @@ STANDIN=$ROOT/stubs/SqlServerStandIn/bin/Debug/net10.0/SqlServerStandIn.dll
 # The application root: Web.config, bin/, the two parts and the sign-in stand-in.
 sed -e "s#@SQL_PORT@#$SQL_PORT#g" -e "s#@RUN_DIR@#$RUN#g" site/Web.config > "$SITE/Web.config"
 ln -sfn "$ROOT/site/bin" "$SITE/bin"
-ln -sfn "$ROOT/001_UISignFlowWeb/src" "$SITE/UI.SignFlow.Web"
-ln -sfn "$ROOT/002_UIBasicDataWebExtend/src" "$SITE/UI.BasicData.Web.Extend"
+ln -sfn "$ROOT/UI.SignFlow.Web/src" "$SITE/UI.SignFlow.Web"
+ln -sfn "$ROOT/UI.BasicData.Web.Extend/src" "$SITE/UI.BasicData.Web.Extend"
 ln -sfn "$ROOT/stubs/SignIn" "$SITE/SignIn"
 
 if [ ! -f "$DB" ]; then
