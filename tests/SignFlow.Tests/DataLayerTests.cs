@@ -88,7 +88,7 @@ namespace SignFlow.Tests
                 Assert.NotEqual(DBNull.Value, read[NcdrColumn.sfwRecMain.execDate.ToString()]);
 
                 // Retrieve sends it back: the decide button must be usable again.
-                Set(main, sfwRecMain.FinishFlag, "0", sfwRecMain.ExecResult, "0");
+                Set(main, sfwRecMain.FinishFlag, "0", sfwRecMain.ExecFlag, "0");
                 SysTable.sfwRecMain.Update(ref main, ref tran);
                 read = Query(tran, "SELECT * FROM sfwRecMain WHERE FormPK = @p0", Key).Rows[0];
                 Assert.Equal("0", CtrlDataRow.GetVal(ref read, sfwRecMain.DecisionStatus));
@@ -122,7 +122,7 @@ namespace SignFlow.Tests
 
                 // Expense and Retrieve "back to previous level": the forms without a transaction.
                 DataRow row = SysTable.sfwRecMain.GetDataRow("Payment1", Key + "a").Rows[0];
-                CtrlDataRow.SetVal(ref row, sfwRecMain.ApprovalStatus, "0");
+                CtrlDataRow.SetVal(ref row, sfwRecMain.FinishFlag, "0");
                 SysTable.sfwRecMain.Update(ref row);
                 row = SysTable.sfwRecDtl.GetDataRow("Payment1", Key + "a", "2").Rows[0];
                 SysTable.sfwRecDtl.Delete(ref row);

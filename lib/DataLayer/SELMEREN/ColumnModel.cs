@@ -22,14 +22,10 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
         /// <summary>流程完成：各清單與轉交程序讀 FinishFlag。</summary>
         public const string FinishFlag = "FinishFlag";
         public const string SubmitStatus = FinishFlag;
-        public const string ApprovalStatus = FinishFlag;
-        public const string CombineType = FinishFlag;
 
         /// <summary>已決行：應付帳款清單讀 ExecFlag。</summary>
-        public const string DecisionStatus = "ExecFlag";
-        public const string ExecResult = DecisionStatus;
-        public const string ExecStatus = DecisionStatus;
-        public const string SerialIndex = DecisionStatus;
+        public const string ExecFlag = "ExecFlag";
+        public const string DecisionStatus = ExecFlag;
 
         /// <summary>決行日期、時間與人員：決行清單與同步程序讀 Exec*。</summary>
         public const string ExecDate = "ExecDate";
@@ -121,9 +117,9 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
     public static class sfwLevelPassUsers
     {
         public const string FormID = "FormID";
-        public const string LevelMemberID = "LevelID";
+        public const string LevelID = "LevelID";
         public const string UserID = "payCode";
-        public const string IsPassUser = "ReplaceFlag";
+        public const string ReplaceFlag = "ReplaceFlag";
     }
 
     /// <summary>
@@ -132,9 +128,9 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
     public static class sfwLevelDecideUsers
     {
         public const string FormID = "FormID";
-        public const string LevelMemberID = "LevelID";
+        public const string LevelID = "LevelID";
         public const string UserID = "payCode";
-        public const string IsPassUser = "ReplaceFlag";
+        public const string ReplaceFlag = "ReplaceFlag";
     }
 
     public static class sfwPayableUsers
@@ -152,7 +148,6 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
         public const string SNo = "SNo";
         public const string FormID = "FormID";
         public const string FormPK = "FormPK";
-        public const string StaffNum = FormID;
     }
 
     /// <summary>
@@ -180,9 +175,9 @@ namespace SELMEREN.SignFlow.DataAccessLayer.ColumnModel
     public static class sfwConfirmableBak
     {
         public const string CaseID = "CaseID";
-        public const string WorkUserNum = "NewFormID";
-        public const string PK_Num = "NewFormPK";
-        public const string FormType = "FormID";
-        public const string WorkUserNo = "FormPK";
+        public const string NewFormID = "NewFormID";
+        public const string NewFormPK = "NewFormPK";
+        public const string FormID = "FormID";
+        public const string FormPK = "FormPK";
     }
 }

@@ -93,7 +93,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
                     SNo = short.Parse(dt.Rows[0][0].ToString());
 
                 CtrlDataRow.SetVal(ref newsfwRecTopRow, sfwRecTop.SNo     , SNo     );
-                CtrlDataRow.SetVal(ref newsfwRecTopRow, sfwRecTop.StaffNum, FormT   );
+                CtrlDataRow.SetVal(ref newsfwRecTopRow, sfwRecTop.FormID  , FormT   );
                 CtrlDataRow.SetVal(ref newsfwRecTopRow, sfwRecTop.FormPK  , FormPK  );
                 sfwRecTopDT.Rows.Add(newsfwRecTopRow);
 
@@ -101,10 +101,10 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
                 DataTable sfwConfirmableBakDT = SysTable.sfwConfirmableBak.EmptyTable;
                 DataRow sfwConfirmableBakRow = sfwConfirmableBakDT.NewRow();
                 CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.CaseID   , CaseID   );
-                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.WorkUserNum, FormT  );
-                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.WorkUserNo, FormPK  );
-                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.PK_Num   , FormPK  );
-                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.FormType , FormID  );
+                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.NewFormID, FormT    );
+                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.FormPK   , FormPK  );
+                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.NewFormPK, FormPK  );
+                CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwConfirmableBak.FormID   , FormID  );
                 CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwPayable.FormNumber      , CtrlDataRow.GetObject(ref sfwRecMainRow, sfwRecMain.FormNumber));
                 CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwPayable.Descript        , CtrlDataRow.GetObject(ref sfwRecMainRow, sfwRecMain.Descript));
                 CtrlDataRow.SetVal(ref sfwConfirmableBakRow, sfwPayable.CreateUserNo    , CtrlDataRow.GetObject(ref sfwRecMainRow, sfwRecMain.CreateUserNo));
@@ -186,8 +186,8 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
                 DataRow sfwRecMainRow = sfwRecMainDT.Rows[0];
 
                 //視其存在有二筆以上的人呈現，故
-                CtrlDataRow.SetVal(ref sfwRecMainRow, sfwRecMain.ApprovalStatus, "0");
-                CtrlDataRow.SetVal(ref sfwRecMainRow, sfwRecMain.ExecStatus, "0");
+                CtrlDataRow.SetVal(ref sfwRecMainRow, sfwRecMain.FinishFlag, "0");
+                CtrlDataRow.SetVal(ref sfwRecMainRow, sfwRecMain.ExecFlag, "0");
 
                 using (TransactionScope ts = new TransactionScope())
                 {

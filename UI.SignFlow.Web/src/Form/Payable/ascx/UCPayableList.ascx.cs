@@ -96,8 +96,8 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
                 {
                     DataTable dtRecMain = SysTable.sfwRecMain.GetDataRow(strNextFormID, strNextFormPK);
                     DataRow drRecMain = dtRecMain.Rows[0];
-                    CtrlDataRow.SetVal(ref drRecMain, sfwRecMain.CombineType, "0");
-                    CtrlDataRow.SetVal(ref drRecMain, sfwRecMain.SerialIndex, "0");
+                    CtrlDataRow.SetVal(ref drRecMain, sfwRecMain.FinishFlag, "0");
+                    CtrlDataRow.SetVal(ref drRecMain, sfwRecMain.ExecFlag, "0");
                     String strLevelID = SysModule.GetCurrentLevelID(strNextFormID, strNextFormPK);
                     DataTable dtRecDetail = SysTable.sfwRecDtl.GetDataRow(strNextFormID, strNextFormPK, strLevelID);
                     SQLScript nDB = new SQLScript();// 資料庫

@@ -65,7 +65,7 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
                 DataTable dm = SysTable.sfwRecMain.GetDataRow(FormID, FormPK);
                 DataRow row = dm.Rows[0];
                 CtrlDataRow.SetVal(ref row, sfwRecMain.FinishFlag, "0");
-                CtrlDataRow.SetVal(ref row, sfwRecMain.ExecResult, "0");
+                CtrlDataRow.SetVal(ref row, sfwRecMain.ExecFlag, "0");
 
                 using (System.Transactions.TransactionScope ts = new System.Transactions.TransactionScope())
                 {

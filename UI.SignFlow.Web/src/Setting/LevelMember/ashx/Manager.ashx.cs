@@ -22,7 +22,7 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
             JSONObject json_result = new JSONObject();
 
             string formid = context.Request["f"];
-            string levelmemberid = context.Request["v"];
+            string levelid = context.Request["v"];
             // The "members" value is a comma-separated list of user codes. Blank entries are
             // skipped below, but repeated codes are not, so each copy becomes its own row.
             string[] reqMembers = CtrlString.Split(context.Request["members"], ",");
@@ -30,12 +30,12 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
             string kind = context.Request["kind"];
 
             // Kind "1" works on sfwLevelPassUsers. Kinds "2" and "3" share sfwLevelDecideUsers and
-            // differ only in the IsPassUser flag they write ("0" or "1"). For any other kind, both
+            // differ only in the ReplaceFlag value they write ("0" or "1"). For any other kind, both
             // tables stay null and no row is built.
             switch (kind)
             {
                 case "1":
-                    dtBefore = SysTable.sfwLevelPassUsers.GetDataTable(formid, levelmemberid);
+                    dtBefore = SysTable.sfwLevelPassUsers.GetDataTable(formid, levelid);
                     // The new rows are built in memory first, so the read of the current rows and
                     // the list of new rows are both ready before the transaction opens.
                     dtAfter = SysTable.sfwLevelPassUsers.EmptyTable;
@@ -48,16 +48,16 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
                         DataRow drow = dtAfter.NewRow();
 
                         CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.FormID, formid);
-                        CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.LevelMemberID, levelmemberid);
+                        CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.LevelID, levelid);
                         CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.UserID, reqMemberCode.Trim());
-                        // Rows in sfwLevelPassUsers are always written with IsPassUser "0".
-                        CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.IsPassUser, "0");
+                        // Rows in sfwLevelPassUsers are always written with ReplaceFlag "0".
+                        CtrlDataRow.SetVal(ref drow, sfwLevelPassUsers.ReplaceFlag, "0");
 
                         dtAfter.Rows.Add(drow);
                     }
                     break;
                 case "2":
-                    dtBefore = SysTable.sfwLevelDecideUsers.GetDataTable(formid, levelmemberid);
+                    dtBefore = SysTable.sfwLevelDecideUsers.GetDataTable(formid, levelid);
                     dtAfter = SysTable.sfwLevelDecideUsers.EmptyTable;
 
                     foreach (string reqMemberCode in reqMembers)
@@ -67,16 +67,16 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
 
                         DataRow drow = dtAfter.NewRow();
                         CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.FormID, formid);
-                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.LevelMemberID, levelmemberid);
+                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.LevelID, levelid);
                         CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.UserID, reqMemberCode.Trim());
-                        // Kind "2" writes IsPassUser "0". The delete step below therefore removes
+                        // Kind "2" writes ReplaceFlag "0". The delete step below therefore removes
                         // only rows whose flag is not "1", leaving the kind "3" rows untouched.
-                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.IsPassUser, "0");
+                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.ReplaceFlag, "0");
                         dtAfter.Rows.Add(drow);
                     }
                     break;
                 case "3":
-                    dtBefore = SysTable.sfwLevelDecideUsers.GetDataTable(formid, levelmemberid);
+                    dtBefore = SysTable.sfwLevelDecideUsers.GetDataTable(formid, levelid);
                     dtAfter = SysTable.sfwLevelDecideUsers.EmptyTable;
 
                     foreach (string reqMemberCode in reqMembers)
@@ -86,11 +86,11 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
 
                         DataRow drow = dtAfter.NewRow();
                         CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.FormID, formid);
-                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.LevelMemberID, levelmemberid);
+                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.LevelID, levelid);
                         CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.UserID, reqMemberCode.Trim());
-                        // Kind "3" writes IsPassUser "1", the half of sfwLevelDecideUsers that
+                        // Kind "3" writes ReplaceFlag "1", the half of sfwLevelDecideUsers that
                         // kind "2" leaves alone.
-                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.IsPassUser, "1");
+                        CtrlDataRow.SetVal(ref drow, sfwLevelDecideUsers.ReplaceFlag, "1");
                         dtAfter.Rows.Add(drow);
                     }
                     break;
@@ -124,7 +124,7 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
                             DataRow drow = row;
                             // Only this kind's half of the shared table is replaced: rows flagged
                             // "1" belong to kind "3" and must survive.
-                            if (!CtrlDataRow.GetVal(ref drow, sfwLevelDecideUsers.IsPassUser).Equals("1"))
+                            if (!CtrlDataRow.GetVal(ref drow, sfwLevelDecideUsers.ReplaceFlag).Equals("1"))
                                 SysTable.sfwLevelDecideUsers.Delete(ref drow, ref trans);
                         }
 
@@ -141,7 +141,7 @@ namespace UI.SignFlow.Web.Setting.LevelMember.ashx
                             DataRow drow = row;
                             // The mirror of the kind "2" filter: only rows flagged "1" are
                             // replaced here.
-                            if (CtrlDataRow.GetVal(ref drow, sfwLevelDecideUsers.IsPassUser).Equals("1"))
+                            if (CtrlDataRow.GetVal(ref drow, sfwLevelDecideUsers.ReplaceFlag).Equals("1"))
                                 SysTable.sfwLevelDecideUsers.Delete(ref drow, ref trans);
                         }
 
