@@ -85,7 +85,7 @@ namespace SignFlow.Tests
                 DataRow read = Query(tran, "SELECT * FROM sfwRecMain WHERE FormPK = @p0", Key).Rows[0];
                 Assert.Equal("1", CtrlDataRow.GetVal(ref read, sfwRecMain.FinishFlag));
                 Assert.Equal("1", CtrlDataRow.GetVal(ref read, NcdrColumn.sfwRecMain.finishFlag));
-                Assert.NotEqual(DBNull.Value, read[NcdrColumn.sfwRecMain.execDate.ToString()]);
+                Assert.NotEqual(DBNull.Value, read[NcdrColumn.sfwRecMain.execDate]);
 
                 // Retrieve sends it back: the decide button must be usable again.
                 Set(main, sfwRecMain.FinishFlag, "0", sfwRecMain.ExecFlag, "0");

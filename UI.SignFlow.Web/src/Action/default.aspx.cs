@@ -739,7 +739,6 @@ namespace UI.SignFlow.Web.Action
                 //Open the connection
                 conn.Open();
 
-                SqlConnection myConnection = conn;
                 SqlTransaction myTrans = conn.BeginTransaction();
 
                 try

@@ -30,8 +30,6 @@ namespace UI.SignFlow.Web.Action.ascx
         /// </summary>
         private string FormID;
         private string LevelID;
-
-        private OnActionButtonClickEventHandler OnActionButtonClickEvent;
         #endregion
 
         protected Panel container;
@@ -113,9 +111,8 @@ namespace UI.SignFlow.Web.Action.ascx
             }
             // Only the first matching row is used if several exist.
             DataRow dr = dt.Rows[0];
-            // Throws if no handler is subscribed, since the delegate field is invoked without a
-            // null check.
-            OnActionButtonClickEvent(sender, new UI.SignFlow.Web.OnActionButtonClickEventArgs(ActID, CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.ActName), CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.DispBtnText)));
+            // Throws if no handler is subscribed, since the event is invoked without a null check.
+            OnActionButtonClick(sender, new UI.SignFlow.Web.OnActionButtonClickEventArgs(ActID, CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.ActName), CtrlDataRow.GetVal(ref dr, sfwLevelButtonSetCName.DispBtnText)));
 
         }
 
@@ -155,12 +152,7 @@ namespace UI.SignFlow.Web.Action.ascx
         /// <summary>
         /// 設定事件Handler的存取,讓自訂的按鈕事件可以從外部存取
         /// </summary>
-        public event OnActionButtonClickEventHandler OnActionButtonClick
-        {
-            // Explicit accessors keep handlers in the private field that btn_Click invokes.
-            add { OnActionButtonClickEvent = (OnActionButtonClickEventHandler)Delegate.Combine(OnActionButtonClickEvent, value); }
-            remove { OnActionButtonClickEvent = (OnActionButtonClickEventHandler)Delegate.Remove(OnActionButtonClickEvent, value); }
-        }
+        public event OnActionButtonClickEventHandler OnActionButtonClick;
 
 
     }

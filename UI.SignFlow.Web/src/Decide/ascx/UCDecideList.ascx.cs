@@ -100,8 +100,6 @@ namespace UI.SignFlow.Web.Decide.ascx
 
         public void LoadList()
         {
-            GridView myGrid = this.grid;
-            PagerStyle1 myPager = this.pager;
             int RecordCount;
 
             Dictionary<string, string> Filter = new Dictionary<string, string>();
@@ -126,7 +124,7 @@ namespace UI.SignFlow.Web.Decide.ascx
             
 
             DataTable dt = LoadListData(pager.BeginRowID, pager.EndRowID, out RecordCount, Filter);
-            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref myGrid, dt);
+            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, dt);
 
             if (RecordCount > 0)
             {

@@ -120,8 +120,6 @@ namespace UI.SignFlow.Web.Done.ascx
         /// </summary>
         public void LoadList(string payCode)
         {
-            GridView _grid = grid;
-            PagerStyle1 _pager = pager;
             int RowCount;
             //建立要查詢的篩選條件
             Dictionary<string, string> Filter = new Dictionary<string, string>();
@@ -140,25 +138,25 @@ namespace UI.SignFlow.Web.Done.ascx
             if (!String.IsNullOrEmpty(Request[SysModule.FILTER_WORK_USER_NAME_NAME])) Filter.Add("WorkUserName", HttpUtility.UrlDecode(Request[SysModule.FILTER_WORK_USER_NAME_NAME]));
             if (!String.IsNullOrEmpty(Request[SysModule.FILTER_DESCRIPT_NAME])) Filter.Add("Descript", HttpUtility.UrlDecode(Request[SysModule.FILTER_DESCRIPT_NAME]));
             //建立清單
-            DataTable dt = LoadListData(_pager.BeginRowID, _pager.EndRowID, out RowCount, payCode, Filter);
-            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref _grid, dt);
+            DataTable dt = LoadListData(pager.BeginRowID, pager.EndRowID, out RowCount, payCode, Filter);
+            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, dt);
             if (RowCount > 0)
             {
-                _pager.RecordCount = RowCount;
+                pager.RecordCount = RowCount;
             }
             else
             {
                 // An empty page past page 1, for example after a narrower filter, sends the user
                 // back to page 1 with the same parameters.
-                if (_pager.CurrentPageIndex > 1)
+                if (pager.CurrentPageIndex > 1)
                 {
                     WebParam wp = new WebParam();
                     wp.UseCurrent();
-                    wp.Add(_pager.PageIndexParameterName, 1);
+                    wp.Add(pager.PageIndexParameterName, 1);
                     CtrlPage.Go(wp);
                 }
                 // The pager is hidden whenever RowCount is 0, including on page 1.
-                _pager.Visible = false;
+                pager.Visible = false;
             }
         }
     }

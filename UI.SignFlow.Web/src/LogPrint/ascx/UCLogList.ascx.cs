@@ -63,9 +63,6 @@ namespace UI.SignFlow.Web.LogPrint.ascx
         }
         public void LoadList()
         {
-            var myGrid = grid;
-            var myPager = pager;
-
             int RecordCount;
             Dictionary<string, string> Filter=new Dictionary<string,string>();
             if (!string.IsNullOrEmpty(Request[global::SignFlow.BusinessLayer.Module.SysModule.FILTER_FORM_ID_NAME]))
@@ -83,22 +80,22 @@ namespace UI.SignFlow.Web.LogPrint.ascx
             {
                 Filter.Add("WorkUserNo", Sys.BusinessLayer.Info.SysSessions.default_UserSysNo.ToString());
             }
-            System.Data.DataTable dt = this.LoadListData(myPager.BeginRowID, myPager.EndRowID, out RecordCount, Filter);
-            TM.Controller.CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref myGrid, dt);
+            System.Data.DataTable dt = this.LoadListData(pager.BeginRowID, pager.EndRowID, out RecordCount, Filter);
+            TM.Controller.CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, dt);
             if (RecordCount > 0)
             {
-                myPager.RecordCount = RecordCount;
+                pager.RecordCount = RecordCount;
             }
             else
             {
-                if (myPager.CurrentPageIndex > 1)
+                if (pager.CurrentPageIndex > 1)
                 {
                     WebParam mP = new WebParam();
                     mP.UseCurrent();
-                    mP.Add(myPager.PageIndexParameterName, 1);
+                    mP.Add(pager.PageIndexParameterName, 1);
                     CtrlPage.Go(mP);
                 }
-                myPager.Visible = false;
+                pager.Visible = false;
             }
         }
     }

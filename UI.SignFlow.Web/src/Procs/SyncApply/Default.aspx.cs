@@ -40,8 +40,8 @@ namespace UI.SignFlow.Web.Procs.SyncApply
 
                 DataRow dr = dt.Rows[0];
                 string FinishFlag = CtrlDataRow.GetVal(ref dr, sfwRecMain.FinishFlag);
-                string ExecDate = dr[sfwRecMain.ExecDate.ToString()] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref dr, sfwRecMain.ExecDate), DateTimeFormat.YearMonthDay) : string.Empty;
-                string ExecTime = dr[sfwRecMain.ExecDTime.ToString()] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref dr, sfwRecMain.ExecDTime)) : string.Empty;
+                string ExecDate = dr[sfwRecMain.ExecDate] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref dr, sfwRecMain.ExecDate), DateTimeFormat.YearMonthDay) : string.Empty;
+                string ExecTime = dr[sfwRecMain.ExecDTime] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref dr, sfwRecMain.ExecDTime)) : string.Empty;
                 string ExecUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.ExecUserName);
 
                 SQLScript sql = new SQLScript();

@@ -41,8 +41,8 @@ namespace UI.SignFlow.Web.Procs.SyncExpense
                 string FinishFlag = CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.finishFlag);
                 // A null execDate becomes an empty string, not DBNull, so that is the value the
                 // date parameter carries.
-                string ExecDate = rowSfwMain[sfwRecMain.execDate.ToString()] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.execDate), DateTimeFormat.ISODatePlain) : string.Empty;
-                string ExecDTime = rowSfwMain[sfwRecMain.execDTime.ToString()] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.execDTime)) : string.Empty;
+                string ExecDate = rowSfwMain[sfwRecMain.execDate] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.execDate), DateTimeFormat.ISODatePlain) : string.Empty;
+                string ExecDTime = rowSfwMain[sfwRecMain.execDTime] != DBNull.Value ? CtrlDateTime.GetString(CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.execDTime)) : string.Empty;
                 string ExecUserName = CtrlDataRow.GetVal(ref rowSfwMain, sfwRecMain.execUserName);
                 #endregion
 

@@ -110,8 +110,6 @@ namespace UI.SignFlow.Web.ReadyTodo.ascx
 
         public void LoadList(string payCode)
         {
-            GridView grid = this.grid;
-            PagerStyle1 pager=this.pager;
             int rowCount;
             Dictionary<string, string> filter = new Dictionary<string, string>();
             if (!string.IsNullOrEmpty(Request[SysModule.FILTER_FORM_ID_NAME]))

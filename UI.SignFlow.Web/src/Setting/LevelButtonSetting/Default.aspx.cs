@@ -101,16 +101,14 @@ namespace UI.SignFlow.Web.Setting.LevelButtonSetting
                     // All existing settings for this form and step are deleted and the checked
                     // rows reinserted in one transaction, so saving is a full replace.
                     DataTable table = SysTable.sfwLevelButtonSet.GetDataTable(FormID, LevelID, ref tran);
-                    foreach (DataRow rowItem0 in table.Rows)
+                    foreach (DataRow rowItem in table.Rows)
                     {
-                        DataRow rowItem = rowItem0;
                         DataRow iRow = rowItem;
                         SysTable.sfwLevelButtonSet.Delete(ref iRow, ref tran);
                     }
 
-                    foreach (DataRow rowItem0 in iDataTable.Rows)
+                    foreach (DataRow rowItem in iDataTable.Rows)
                     {
-                        DataRow rowItem = rowItem0;
                         DataRow iRow = rowItem;
                         SysTable.sfwLevelButtonSet.Insert(ref iRow, ref tran);
                     }

@@ -138,8 +138,6 @@ namespace UI.SignFlow.Web.Todo.ascx
 
         public void LoadList(string payCode)
         {
-            GridView g = grid;
-            PagerStyle1 p = pager;
             int TotalRowCount;
 
             Dictionary<string, string> d = new Dictionary<string, string>();
@@ -159,24 +157,24 @@ namespace UI.SignFlow.Web.Todo.ascx
             if (!string.IsNullOrEmpty(Request[SysModule.FILTER_DESCRIPT_NAME]))
                 d.Add("Descript", HttpUtility.UrlDecode(Request[SysModule.FILTER_DESCRIPT_NAME]));
 
-            DataTable dt = LoadListData(p.BeginRowID, p.EndRowID, out TotalRowCount,payCode, d);
-            GridCtrl.SetDataSourceAndBind(ref g, dt);
+            DataTable dt = LoadListData(pager.BeginRowID, pager.EndRowID, out TotalRowCount,payCode, d);
+            GridCtrl.SetDataSourceAndBind(ref grid, dt);
 
             if (TotalRowCount > 0)
             {
-                p.RecordCount = TotalRowCount;
+                pager.RecordCount = TotalRowCount;
             }
             else
             {
-                if (p.CurrentPageIndex > 1)
+                if (pager.CurrentPageIndex > 1)
                 {
                     WebParam w = new WebParam();
                     w.UseCurrent();
-                    w.Add(p.PageIndexParameterName, 1);
+                    w.Add(pager.PageIndexParameterName, 1);
                     CtrlPage.Go(w);
                 }
 
-                p.Visible = false;
+                pager.Visible = false;
             }
         }
     }

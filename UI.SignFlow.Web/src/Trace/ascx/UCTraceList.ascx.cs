@@ -119,10 +119,7 @@ namespace UI.SignFlow.Web.Trace.ascx
         /// </summary>
         public void LoadList()
         {
-            GridView thisGrid = grid;
-            PagerStyle1 thisPager = pager;
-
-            int RecordCountFromData = new int();                //讀取到的行數
+            int RecordCountFromData;                            //讀取到的行數
 
             Dictionary<string, string> filter = new Dictionary<string, string>();
             if (!String.IsNullOrEmpty(Request[SysModule.FILTER_FORM_ID_NAME]))
@@ -153,31 +150,31 @@ namespace UI.SignFlow.Web.Trace.ascx
 
 
             DataTable tbl = LoadListData(
-                thisPager.BeginRowID,                           //查詢起始行號 
-                thisPager.EndRowID,                             //查詢結束行號                                                          
+                pager.BeginRowID,                               //查詢起始行號 
+                pager.EndRowID,                                 //查詢結束行號                                                          
                 out RecordCountFromData,                        //讀出的RowCount
                 filter);
 
-            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref thisGrid, tbl);
+            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, tbl);
 
             // The pager gets a record count only when the page held rows.
             if (RecordCountFromData > 0)    //有讀到資料
             {
-                thisPager.RecordCount = RecordCountFromData; //設定筆數，讓分頁區塊決定是否顯示
+                pager.RecordCount = RecordCountFromData; //設定筆數，讓分頁區塊決定是否顯示
             }
             else
             {
                 //無讀取到任何資料時
                 //頁數大於1時回到首頁
-                if (thisPager.CurrentPageIndex > 1)
+                if (pager.CurrentPageIndex > 1)
                 {
                     WebParam wp = new WebParam();
                     wp.UseCurrent();
-                    wp.Add(thisPager.PageIndexParameterName, 1);
+                    wp.Add(pager.PageIndexParameterName, 1);
                     CtrlPage.Go(wp);
                 }
                 //隱藏紀錄區塊
-                thisPager.Visible = false;
+                pager.Visible = false;
             }
         }
     }

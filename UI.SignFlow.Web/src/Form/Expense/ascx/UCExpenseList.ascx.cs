@@ -51,8 +51,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
             if (e.CommandName == "Confirm")
             {
                 GridViewRow ConfirmGVRow = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                GridView GV = grid;
-                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref GV, CT);
+                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 DataRow TagetRow = GVDataSource.Rows[ConfirmGVRow.RowIndex];
 
                 int CaseID = int.Parse(CtrlDataRow.GetVal(ref TagetRow, "CaseID"));
@@ -135,8 +134,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
             }
             else if ( e.CommandName == "Expense" ) {
                 GridViewRow ConfirmGVRow = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                GridView GV = grid;
-                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref GV, CT);
+                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 DataRow TagetRow = GVDataSource.Rows[ConfirmGVRow.RowIndex];
 
                 int CaseID = int.Parse(CtrlDataRow.GetVal(ref TagetRow, "CaseID"));
@@ -166,8 +164,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
             else if (e.CommandName == "BackToPreviouLevel")
             {
                 GridViewRow ConfirmGVRow = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                GridView GV = grid;
-                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref GV, CT);
+                DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 DataRow TagetRow = GVDataSource.Rows[ConfirmGVRow.RowIndex];
 
                 int CaseID = int.Parse(CtrlDataRow.GetVal(ref TagetRow, "CaseID"));
@@ -291,7 +288,7 @@ namespace UI.SignFlow.Web.Form.Expense.ascx
 
             DataTable dtb = CtrlDB.ExecQuery(sqlStr, paramStr);
 
-            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, (object)dtb);
+            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, dtb);
             int RecordCount = 0;
             if (dtb.Rows.Count > 0) int.TryParse(dtb.Rows[0][0].ToString(), out RecordCount);
             pager.RecordCount = RecordCount;

@@ -50,8 +50,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
         protected void grid_RowCommand(object sender, GridViewCommandEventArgs e)
         {
             GridViewRow GVR = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-            GridView GV = grid;
-            DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref GV, CT);
+            DataTable GVDataSource = CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
             DataRow TagetRow = GVDataSource.Rows[GVR.RowIndex];
             int CaseID = int.Parse(CtrlDataRow.GetVal(ref TagetRow, "CaseID"));
             string FormID = CtrlDataRow.GetVal(ref TagetRow, "FormID");
@@ -164,7 +163,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
 
             DataTable dtb = CtrlDB.ExecQuery(sqlStr, paramStr);
 
-            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, (object)dtb);
+            CtrlWebControl.GridCtrl.SetDataSourceAndBind(ref grid, dtb);
             int RecordCount = 0;
             if (dtb.Rows.Count > 0) int.TryParse(dtb.Rows[0][0].ToString(), out RecordCount);
             pager.RecordCount = RecordCount;

@@ -34,8 +34,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
             if (e.CommandName == "Pay" || e.CommandName == "View")
             {
                 var row = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                var nGridView = grid;
-                System.Data.DataTable dt = TM.Controller.CtrlWebControl.GridCtrl.ToTable(ref nGridView, CT);
+                System.Data.DataTable dt = TM.Controller.CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 System.Data.DataRow dr = dt.Rows[row.RowIndex];
                 var caseID = int.Parse(CtrlDataRow.GetVal(ref dr, "CaseID"));
                 var formID = CtrlDataRow.GetVal(ref dr, "FormID");
@@ -77,8 +76,7 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
             else if (e.CommandName == "BackToPreviouLevel")
             {
                 var row = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                var nGridView = grid;
-                System.Data.DataTable dt = TM.Controller.CtrlWebControl.GridCtrl.ToTable(ref nGridView, CT);
+                System.Data.DataTable dt = TM.Controller.CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 System.Data.DataRow dr = dt.Rows[row.RowIndex];
                 var caseID = int.Parse(CtrlDataRow.GetVal(ref dr, "CaseID"));
                 var formID = CtrlDataRow.GetVal(ref dr, "FormID");
@@ -114,7 +112,6 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
                     using (SqlConnection mConn = CtrlDB.DefaultSqlConnection)
                     {
                         mConn.Open();
-                        var isUseTransaction = mConn;
                         var mTrans = mConn.BeginTransaction();
                         try
                         {
@@ -166,7 +163,6 @@ namespace UI.SignFlow.Web.Form.Payable.ascx
                     using (SqlConnection mConn = CtrlDB.DefaultSqlConnection)
                     {
                         mConn.Open();
-                        var isUseTransaction = mConn;
                         var mTrans = mConn.BeginTransaction();
                         try
                         {

@@ -50,9 +50,7 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
             if (e.CommandName == "BackToPreviouLevel")
             {
                 GridViewRow myRow = (GridViewRow)((Button)e.CommandSource).NamingContainer;
-                GridView mygrid = this.grid;
-                ComparisonTable ct = this.CT;
-                DataTable dt = CtrlWebControl.GridCtrl.ToTable(ref mygrid, ct);
+                DataTable dt = CtrlWebControl.GridCtrl.ToTable(ref grid, CT);
                 DataRow dr = dt.Rows[myRow.RowIndex];
                 int CaseID = int.Parse(CtrlDataRow.GetVal(ref dr, "CaseID"));
                 string FormID = CtrlDataRow.GetVal(ref dr, "FormID");
