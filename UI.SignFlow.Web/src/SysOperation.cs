@@ -35,7 +35,7 @@ namespace UI.SignFlow.Web
         /// Sending a form back to the applicant logs the step, then deletes the main record and
         /// every detail row.
         /// </summary>
-        public static void EXEX_PROC_BACK_TO_APPLICANT(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
+        public static void EXEC_PROC_BACK_TO_APPLICANT(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
         {
             using (SqlConnection sqlConn = CtrlDB.DefaultSqlConnection)
             {
@@ -65,7 +65,7 @@ namespace UI.SignFlow.Web
         /// Going back one level logs the step, updates the main record, and deletes the detail row
         /// in TableRDPrev.
         /// </summary>
-        public static void EXEX_PROC_BACK_TO_PREVIOUS_LEVEL(DataTable TableRM, DataTable TableRDPrev, DataTable TableRDLog)
+        public static void EXEC_PROC_BACK_TO_PREVIOUS_LEVEL(DataTable TableRM, DataTable TableRDPrev, DataTable TableRDLog)
         {
             using (SqlConnection sqlConn = CtrlDB.DefaultSqlConnection)
             {
@@ -209,7 +209,7 @@ namespace UI.SignFlow.Web
         /// Logs from the given log row, then updates the main record and inserts the next detail
         /// row.
         /// </summary>
-        public static void EXEX_PROC_DECIDE(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
+        public static void EXEC_PROC_DECIDE(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
         {
             using (SqlConnection sqlConn = CtrlDB.DefaultSqlConnection)
             {
@@ -237,7 +237,7 @@ namespace UI.SignFlow.Web
         /// <summary>
         /// Unlike the other methods, this one writes every log and detail row, not just the first.
         /// </summary>
-        public static void EXEX_PROC_REPLACE_DECIDE(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
+        public static void EXEC_PROC_REPLACE_DECIDE(DataTable TableRM, DataTable TableRD, DataTable TableRDLog)
         {
             using (SqlConnection sqlConn = CtrlDB.DefaultSqlConnection)
             {

@@ -158,7 +158,7 @@ namespace UI.SignFlow.Web.Action
         private void AfterExecProc(string FormID, string LevelID, OnActionButtonClickEventArgs e,
         string DefaultMessage, Boolean IsRedirect, string RedirectUrl, string RedirectMessage)
         {
-            String s = Request.PhysicalPath;
+            String CurrentPath = Request.PhysicalPath;
 
             //叫用WebForm作額外的動作執行
             DataTable dt = SysTable.sfwLevelButtonSet.GetDataRow(FormID, LevelID, e.ActID);
@@ -181,7 +181,7 @@ namespace UI.SignFlow.Web.Action
                 {
                     try
                     {
-                        Server.Execute(SysModule.GetRelativePath(s, ExecUrl) + "?" + wp.ToString());
+                        Server.Execute(SysModule.GetRelativePath(CurrentPath, ExecUrl) + "?" + wp.ToString());
                     }
                     catch
                     {
@@ -202,7 +202,7 @@ namespace UI.SignFlow.Web.Action
                 {
                     try
                     {
-                        Server.Execute(SysModule.GetRelativePath(s, ExecUrl) + "?" + wp.ToString());
+                        Server.Execute(SysModule.GetRelativePath(CurrentPath, ExecUrl) + "?" + wp.ToString());
                     }
                     catch
                     {
@@ -223,7 +223,7 @@ namespace UI.SignFlow.Web.Action
                 {
                     try
                     {
-                        Server.Execute(SysModule.GetRelativePath(s, ExecUrl) + "?" + wp.ToString());
+                        Server.Execute(SysModule.GetRelativePath(CurrentPath, ExecUrl) + "?" + wp.ToString());
                     }
                     catch
                     {
@@ -244,7 +244,7 @@ namespace UI.SignFlow.Web.Action
                 {
                     try
                     {
-                        Server.Execute(SysModule.GetRelativePath(s, ExecUrl) + "?" + wp.ToString());
+                        Server.Execute(SysModule.GetRelativePath(CurrentPath, ExecUrl) + "?" + wp.ToString());
                     }
                     catch
                     {
@@ -365,7 +365,7 @@ namespace UI.SignFlow.Web.Action
                         (FormID == SignFlowForm.Advance.ToString()))
                         {
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -373,7 +373,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                if (!string.IsNullOrEmpty(PayEMail)) Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                if (!string.IsNullOrEmpty(PayEMail)) Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }
@@ -401,7 +401,7 @@ namespace UI.SignFlow.Web.Action
                         {
                             //通知到該單位負責付款的人
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -409,7 +409,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                if (!string.IsNullOrEmpty(PayEMail)) Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                if (!string.IsNullOrEmpty(PayEMail)) Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }
@@ -556,14 +556,14 @@ namespace UI.SignFlow.Web.Action
                         if (PreviousLevelID.Length == 0)
                         {
                             DataTable dt2 = SysTable.sfwRecDtl.GetDataTable(FormID, FormPK);
-                            SysOperation.EXEX_PROC_BACK_TO_APPLICANT(dt1, dt2, dtLog);
+                            SysOperation.EXEC_PROC_BACK_TO_APPLICANT(dt1, dt2, dtLog);
                         }
                         else
                         {
                             CtrlDataRow.SetVal(ref dr, sfwRecMain.CurrentLevelID, PreviousLevelID);
                             CtrlDataRow.SetVal(ref dr, sfwRecMain.SubmitStatus, "0");
                             DataTable dt2 = SysTable.sfwRecDtl.GetDataRow(FormID, FormPK, PreviousLevelID);
-                            SysOperation.EXEX_PROC_BACK_TO_PREVIOUS_LEVEL(dt1, dt2, dtLog);
+                            SysOperation.EXEC_PROC_BACK_TO_PREVIOUS_LEVEL(dt1, dt2, dtLog);
                         }
 
                         AfterExecProc(FormID, LevelID, e, "退上一關動作已完成。",
@@ -645,7 +645,7 @@ namespace UI.SignFlow.Web.Action
                 {
                     try
                     {
-                        SysOperation.EXEX_PROC_BACK_TO_APPLICANT(dt1, dt2, dtLog);
+                        SysOperation.EXEC_PROC_BACK_TO_APPLICANT(dt1, dt2, dtLog);
                         AfterExecProc(FormID, LevelID, e, "退承辦人動作已完成。", true,
                         SysModule.SignFlowAbsoluteUri + "Todo", "執行退承辦人已完成，現在畫面即將轉頁至待辦事項單元。");
 
@@ -664,8 +664,8 @@ namespace UI.SignFlow.Web.Action
         #region 退給經辦人（僅應付帳款使用而已）
         protected void EXEC_PROC_BACK_TO_APPLICANT_FOR_PRE_EXPENSE(string FormID, string FormPK, string LevelID, OnActionButtonClickEventArgs e)
         {
-            DataTable EmptyTable1 = SysTable.sfwRecMain.GetDataRow(FormID, FormPK);
-            DataRow dr = EmptyTable1.Rows[0];
+            DataTable dtRecMain = SysTable.sfwRecMain.GetDataRow(FormID, FormPK);
+            DataRow dr = dtRecMain.Rows[0];
 
             DataTable dtLog = SysTable.sfwRecDtlLog.EmptyTable;
             DataRow drLog = dtLog.NewRow();
@@ -691,7 +691,7 @@ namespace UI.SignFlow.Web.Action
             CtrlDataRow.SetVal(ref drLog, sfwRecDtlLog.IP, Request.UserHostAddress);
             dtLog.Rows.Add(drLog);
 
-            DataTable EmptyTable2 = SysTable.sfwRecDtl.GetDataTable(FormID, FormPK);
+            DataTable dtRecDtl = SysTable.sfwRecDtl.GetDataTable(FormID, FormPK);
 
             SQLScript pScript = new SQLScript();
             pScript.SQL = "SELECT CaseID FROM sfwConfirmableBak WHERE NewFormID = @NewFormID AND NewFormPK = @NewFormPK";
@@ -703,7 +703,7 @@ namespace UI.SignFlow.Web.Action
 
             int CaseID = int.Parse(dtCaseID.Rows[0]["CaseID"].ToString());
 
-            DataTable dt = SysTable.sfwRecTop.GetDataRow(CaseID, (Int16)2, FormID, FormPK);
+            DataTable dt = SysTable.sfwRecTop.GetDataRow(CaseID, (short)CaseStatus.始辦中, FormID, FormPK);
             DataRow dr1 = dt.Rows[0];
 
             pScript.Clear();
@@ -748,11 +748,11 @@ namespace UI.SignFlow.Web.Action
                     SysTable.sfwRecDtlLog.Insert(ref dr2, ref myTrans);
 
                     //Delete RecMain
-                    DataRow dr5 = EmptyTable1.Rows[0];
+                    DataRow dr5 = dtRecMain.Rows[0];
                     SysTable.sfwRecMain.Delete(ref dr5, ref myTrans);
 
                     //Delete RecDtl
-                    foreach (DataRow dr3 in EmptyTable2.Rows)
+                    foreach (DataRow dr3 in dtRecDtl.Rows)
                     {
                         DataRow dr4 = dr3;
                         SysTable.sfwRecDtl.Delete(ref dr4, ref myTrans);
@@ -857,7 +857,7 @@ namespace UI.SignFlow.Web.Action
                     {
                         try
                         {
-                            SysOperation.EXEX_PROC_DECIDE(dt1, dtSendDataByUpdate, dtLog);
+                            SysOperation.EXEC_PROC_DECIDE(dt1, dtSendDataByUpdate, dtLog);
 
                             AfterExecProc(FormID, LevelID, e, "決行動作已完成。", true,
                             SysModule.SignFlowAbsoluteUri + "Todo", "執行決行已完成，現在畫面即將轉頁至待辦事項單元。");
@@ -884,7 +884,7 @@ namespace UI.SignFlow.Web.Action
                             (FormID == SignFlowForm.Advance.ToString()))
                         {
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -892,7 +892,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }
@@ -921,7 +921,7 @@ namespace UI.SignFlow.Web.Action
                         {
                             //通知到該單位負責付款的人
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -929,7 +929,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }
@@ -1111,7 +1111,7 @@ namespace UI.SignFlow.Web.Action
                     {
                         try
                         {
-                            SysOperation.EXEX_PROC_REPLACE_DECIDE(dt1, dtRecDtl, dtLogByUpdate);
+                            SysOperation.EXEC_PROC_REPLACE_DECIDE(dt1, dtRecDtl, dtLogByUpdate);
 
                             AfterExecProc(FormID, LevelID, e, "代為決行動作已完成。", true,
                             SysModule.SignFlowAbsoluteUri + "Done",
@@ -1224,7 +1224,7 @@ namespace UI.SignFlow.Web.Action
                             (FormID == SignFlowForm.Advance.ToString()))
                         {
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -1232,7 +1232,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }
@@ -1261,7 +1261,7 @@ namespace UI.SignFlow.Web.Action
                         {
                             //通知到該單位負責付款的人
                             Int32 PaySubCode = Int32.Parse(CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUnitNo));
-                            string PayFormNumber = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
+                            string CreateUserName = CtrlDataRow.GetVal(ref dr, sfwRecMain.CreateUserName);
                             string PayCode = SysModule.GetPayCode(PaySubCode);
                             string PayEMail = SysModule.GetPayEMail(PayCode);
 
@@ -1269,7 +1269,7 @@ namespace UI.SignFlow.Web.Action
                             {
                                 List<MailAddress> Receiver = new List<MailAddress>();
 
-                                Receiver.Add(new MailAddress(PayEMail, PayFormNumber));
+                                Receiver.Add(new MailAddress(PayEMail, CreateUserName));
 
                                 SendMail(FormID, FormPK, LevelID, Receiver);
                             }

@@ -49,11 +49,11 @@ namespace UI.SignFlow.Web.MailNotify.Advance
 
             int emailId = 5;
             string subject = "來自動支請購系統的通知信件";
-            foreach (DataRow lvliLater in table.Rows)
+            foreach (DataRow userRow in table.Rows)
             {
-                DataRow lvli = lvliLater;
-                string userName = CtrlDataRow.GetVal(ref lvli, "payName");
-                string mail = CtrlDataRow.GetVal(ref lvli, "payEMail");
+                DataRow user = userRow;
+                string userName = CtrlDataRow.GetVal(ref user, "payName");
+                string mail = CtrlDataRow.GetVal(ref user, "payEMail");
 
                 string typeName = SysModule.GetFormName(CtrlDataRow.GetVal(ref row, sfwRecMain.FormID));
                 string applicant = CtrlDataRow.GetVal(ref row, sfwRecMain.CreateUserName);

@@ -56,11 +56,11 @@ namespace UI.SignFlow.Web.MailNotify.ToFirst
             
             int emailId = 4;
             string subject = "請購待處理通知";
-            foreach (DataRow lvliLater in table.Rows)
+            foreach (DataRow userRow in table.Rows)
             {
-                DataRow lvli = lvliLater;
-                string userName = CtrlDataRow.GetVal(ref lvli, "payName");
-                string mail = CtrlDataRow.GetVal(ref lvli, "payEMail");
+                DataRow user = userRow;
+                string userName = CtrlDataRow.GetVal(ref user, "payName");
+                string mail = CtrlDataRow.GetVal(ref user, "payEMail");
 
                 if( mail.Trim().Length==0)
                     continue;

@@ -73,9 +73,9 @@ namespace UI.SignFlow.Web.Setting.LevelButtonSetting
             rows = CtrlWebControl.GridCtrl.ToTable(ref grid, CurrentCT).Select("IsChecked = True");
 
             DataTable iDataTable = SysTable.sfwLevelButtonSet.EmptyTable;
-            foreach (DataRow itemRow0 in rows)
+            foreach (DataRow row in rows)
             {
-                DataRow itemRow = itemRow0;
+                DataRow itemRow = row;
                 DataRow iRow = iDataTable.NewRow();
                 CtrlDataRow.SetVal(ref iRow, sfwLevelButtonSet.formID, FormID);
                 CtrlDataRow.SetVal(ref iRow, sfwLevelButtonSet.levelID, LevelID);

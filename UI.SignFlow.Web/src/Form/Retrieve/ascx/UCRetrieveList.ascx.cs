@@ -27,13 +27,13 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
         {
             get
             {
-                ComparisonTable dt = new ComparisonTable();
-                dt.Add("CaseID", "CID", DataType.Int);
-                dt.Add("FormID", "FID", DataType.Varchar);
-                dt.Add("FormPK", "K", DataType.Varchar);
-                dt.Add("請購編號", "Num", DataType.Varchar);
-                dt.Add("說明", "Descript", DataType.Varchar);
-                return dt;
+                ComparisonTable ct = new ComparisonTable();
+                ct.Add("CaseID", "CID", DataType.Int);
+                ct.Add("FormID", "FID", DataType.Varchar);
+                ct.Add("FormPK", "K", DataType.Varchar);
+                ct.Add("請購編號", "Num", DataType.Varchar);
+                ct.Add("說明", "Descript", DataType.Varchar);
+                return ct;
             }
         }
 
@@ -58,7 +58,7 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
                 DataTable dc = SysTable.sfwConfirmable.GetDataRow(CaseID, FormID, FormPK);
 
                 string LevelID = SysModule.GetCurrentLevelID(FormID, FormPK);
-                DataTable dr1 = SysTable.sfwRecDtl.GetDataRow(FormID, FormPK, LevelID);
+                DataTable dtl = SysTable.sfwRecDtl.GetDataRow(FormID, FormPK, LevelID);
 
                 DataTable dm = SysTable.sfwRecMain.GetDataRow(FormID, FormPK);
                 DataRow row = dm.Rows[0];
@@ -71,7 +71,7 @@ namespace UI.SignFlow.Web.Form.Retrieve.ascx
                     {
                         DataRow r = dc.Rows[0];
                         SysTable.sfwConfirmable.Delete(ref r);//刪除關卡表(sfwConfirmable)相關資訊
-                        DataRow r1 = dr1.Rows[0];
+                        DataRow r1 = dtl.Rows[0];
                         SysTable.sfwRecDtl.Delete(ref r1);//刪除流程細節(sfwRecDtl)相關資訊
                         SysTable.sfwRecMain.Update(ref row);//更新流程主檔(sfwRecMain)相關審核資訊
                         string CurrentPath = Request.PhysicalPath;    // 目前正在執行的表單路徑
