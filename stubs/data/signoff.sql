@@ -73,6 +73,12 @@ INSERT INTO sfwRecTop (CaseID, SNo, FormID, FormPK, CaseStatus) VALUES
     (608, 2, 'SubPayable', '115:608:115:0:1', 2),
     (610, 1, 'Payment0', '115:610', 1),
     (610, 2, 'SubPayable', '115:610:115:0:1', 2),
+    (614, 1, 'Payment3', '115:614', 1),
+    (614, 2, 'CONFIRMABLE', '115:614', 2),
+    (615, 1, 'Payment0', '115:615', 1),
+    (615, 2, 'CONFIRMABLE', '115:615', 2),
+    (616, 1, 'Payment0', '115:616', 1),
+    (616, 2, 'CONFIRMABLE', '115:616', 2),
     (617, 1, 'Payment2', '115:617', 1)
 GO
 
@@ -111,6 +117,12 @@ GO
 
 INSERT INTO sfwPayable (CaseID, FormID, FormPK, WorkUserNo, WorkUserName, FormNumber, Descript, Memo, CreateDTime, CreateUserNo, CreateUserName)
 SELECT CAST(SUBSTRING(FormNumber, 2, 3) AS INT), FormID, FormPK, WorkUserNo, WorkUserName, FormNumber, Descript, Memo, ExecDTime, WorkUserNo, WorkUserName
+FROM sfwRecMain WHERE FormNumber IN ('T614', 'T615', 'T616')
+GO
+
+-- 待報支、報支中的單據確認核銷時留下的備份，退上一關時還原為待確認核銷。
+INSERT INTO sfwConfirmableBak (CaseID, FormID, FormPK, WorkUserNo, WorkUserName, FormNumber, Descript, Memo, CreateDTime, CreateUserNo, CreateUserName, NewFormID, NewFormPK)
+SELECT CAST(SUBSTRING(FormNumber, 2, 3) AS INT), FormID, FormPK, WorkUserNo, WorkUserName, FormNumber, Descript, Memo, ExecDTime, ExecUserNo, ExecUserName, 'CONFIRMABLE', FormPK
 FROM sfwRecMain WHERE FormNumber IN ('T614', 'T615', 'T616')
 GO
 
